@@ -59,6 +59,11 @@ public class Item : MonoBehaviour
 
     [HideInInspector] public float sideLongest;
 
+    [System.Serializable]
+    public class Audios
+    {
+        public AudioClip[] impacts;
+    }
     public Audios audio = new Audios();
 
 

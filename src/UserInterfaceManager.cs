@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Helper;
 using TMPro;
 
 public class UserInterfaceManager : MonoBehaviour
