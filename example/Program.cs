@@ -10,8 +10,8 @@ using UnityEngine;
 
 /// <summary>
 /// Starts the game as the engine would and reads typed commands, one a line, until quit or the end
-/// of input. GAME_SAVE_FOLDER points the save file elsewhere; --demo and --touch build the menu as
-/// the demo and the touch-screen builds would.
+/// of input. GAME_SAVE_FOLDER points the save file elsewhere, GAME_SEED makes the random numbers
+/// repeat; --demo and --touch build the menu as the demo and the touch-screen builds would.
 /// </summary>
 public static class Program
 {
@@ -21,6 +21,10 @@ public static class Program
         if (!string.IsNullOrEmpty(folder))
         {
             Host.SaveFolder = folder;
+        }
+        if (int.TryParse(Environment.GetEnvironmentVariable("GAME_SEED"), out int seed))
+        {
+            Host.Seed(seed);
         }
         Scenes.Boot(args.Contains("--demo"), args.Contains("--touch"));
         Console.WriteLine(Commands.Show());
@@ -82,7 +86,7 @@ public static class Commands
                     return null;
             }
         }
-        catch (Exception exception) when (exception is FormatException || exception is IndexOutOfRangeException)
+        catch (Exception exception) when (exception is FormatException || exception is IndexOutOfRangeException || exception is InvalidOperationException)
         {
             return "? " + line;
         }

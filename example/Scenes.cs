@@ -455,9 +455,10 @@ public static class Scenes
         (Item.ItemIndex.Kitchen, Basement, 1, -10f), (Item.ItemIndex.PowerRoom, Basement, 1, 10f)
     };
 
+    /// <summary>Storeys lie 4.5 units apart, so people on neighbouring floors are more than 4 units apart.</summary>
     public static float Height(int floor)
     {
-        return floor * 4f;
+        return floor * 4.5f;
     }
 
     public static Vector3 RoomCenter(Item.ItemIndex room)

@@ -44,7 +44,7 @@ namespace UnityEngine
                 return;
             }
             this.remaining = this.clip.length;
-            played.Add(new StandIn.PlayedSound(this.clip.name, this.name, this.volume, this.maxDistance));
+            played.Add(new StandIn.PlayedSound(this.clip.name, this.name, this.volume, this.maxDistance, this));
         }
 
         public void Stop()

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace StandIn
 {
-    public readonly record struct PlayedSound(string Clip, string Source, float Volume, float MaxDistance);
+    public readonly record struct PlayedSound(string Clip, string Source, float Volume, float MaxDistance, AudioSource From);
 
     public static class Host
     {

@@ -298,7 +298,7 @@ namespace UnityEngine
             return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
         }
 
-        private static float Wrap(float degrees)
+        internal static float Wrap(float degrees)
         {
             degrees %= 360f;
             if (degrees < 0f)

@@ -471,15 +471,15 @@ namespace UnityEngine
             }
         }
 
-        // The last Euler angles set are given back while the rotation is unchanged, as the engine
-        // keeps them.
+        // The last Euler angles set are given back (in 0..360) while the rotation is unchanged, as
+        // the engine keeps them.
         public Vector3 localEulerAngles
         {
             get { return Quaternion.Same(this.eulerHintRotation, this.localRotationField) ? this.eulerHint : Quaternion.ToEuler(this.localRotationField); }
             set
             {
                 this.localRotation = Quaternion.Euler(value);
-                this.eulerHint = value;
+                this.eulerHint = new Vector3(Quaternion.Wrap(value.x), Quaternion.Wrap(value.y), Quaternion.Wrap(value.z));
                 this.eulerHintRotation = this.localRotationField;
             }
         }

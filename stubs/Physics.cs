@@ -405,6 +405,7 @@ namespace UnityEngine
             {
                 if (!Alive(body) || body.isKinematic || !body.gameObjectField.activeInHierarchy || body.gameObjectField.IsAsset || step == 0f)
                 {
+                    body.resting &= step == 0f;
                     continue;
                 }
                 Vector3 velocity = body.velocity + (body.useGravity ? Physics.gravity * step : Vector3.zero);

@@ -24,6 +24,26 @@ internal static class Play
         Scenes.Boot(demo, touch);
     }
 
+    /// <summary>Writes a save file as an earlier run of the game would have left it; gives its folder.</summary>
+    public static string Saved(params (string key, object value)[] values)
+    {
+        Host.SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        TigerForge.EasyFileSave save = new TigerForge.EasyFileSave("game_data");
+        foreach ((string key, object value) in values)
+        {
+            if (value is bool flag)
+            {
+                save.Add(key, flag);
+            }
+            else
+            {
+                save.Add(key, (int)value);
+            }
+        }
+        save.Save();
+        return Host.SaveFolder;
+    }
+
     /// <summary>Runs typed commands, one a line, and gives back what they printed.</summary>
     public static string Do(params string[] lines)
     {
@@ -38,7 +58,7 @@ internal static class Play
     /// <summary>Opens predator select, picks a predator and starts the round.</summary>
     public static void StartRound(int predator = 1)
     {
-        Do("click UserInterfaceManager.StartGame 0", "wait 0.3", "click UserInterfaceManager.ModelSelect " + predator, "click UserInterfaceManager.StartGame 1", "wait 0.5");
+        Do("click UserInterfaceManager.StartGame 0", "wait 0.3", "click UserInterfaceManager.ModelSelect " + predator, "click UserInterfaceManager.StartGame 1", "wait 1.5");
     }
 
     public static GameManager Manager { get { return GameManager.instance; } }
@@ -71,5 +91,66 @@ internal static class Play
     public static void NoErrors()
     {
         Assert.True(Host.Errors.Count == 0, string.Join("\n", Host.Errors));
+    }
+}
+
+/// <summary>Moving the player as a person would: mouse to turn and look, keys to walk.</summary>
+internal static class Walk
+{
+    /// <summary>Turns by this many degrees in one frame (mouse X scaled by the sensitivity).</summary>
+    public static void Turn(float degrees)
+    {
+        float perUnit = GameManager.sensitivityLook * Host.FrameLength;
+        Play.Do("axis Mouse X " + (degrees / perUnit).ToString(System.Globalization.CultureInfo.InvariantCulture), "wait 0.01", "axis Mouse X 0");
+    }
+
+    /// <summary>Tilts the view down (negative: up) by this many degrees.</summary>
+    public static void LookDown(float degrees)
+    {
+        float perUnit = GameManager.sensitivityLook * Host.FrameLength;
+        Play.Do("axis Mouse Y " + (-degrees / perUnit).ToString(System.Globalization.CultureInfo.InvariantCulture), "wait 0.01", "axis Mouse Y 0");
+    }
+
+    public static void Face(Vector3 target)
+    {
+        Vector3 from = Play.Player.transform.position;
+        float yaw = (float)(System.Math.Atan2(target.x - from.x, target.z - from.z) * 180.0 / System.Math.PI) - Play.Player.transform.eulerAngles.y;
+        Turn(((yaw % 360f) + 540f) % 360f - 180f);
+    }
+
+    /// <summary>Faces the target and walks until it is this far away.</summary>
+    public static void To(Vector3 target, float stopAt = 0.5f)
+    {
+        Face(target);
+        Vector3 from = Play.Player.transform.position;
+        float distance = new Vector3(target.x - from.x, 0f, target.z - from.z).magnitude - stopAt;
+        if (distance > 0f)
+        {
+            Play.Do("axis MoveZ 1", "wait " + (distance / Play.Player.speed.@base).ToString(System.Globalization.CultureInfo.InvariantCulture), "axis MoveZ 0", "wait 0.05");
+        }
+    }
+
+    /// <summary>Walks up to an item on the floor, looks down at it and picks it up.</summary>
+    public static void PickUp(Item item)
+    {
+        To(item.transform.position);
+        LookDown(45f);
+        Press("Interact");
+        LookDown(-45f);
+    }
+
+    /// <summary>Walks up to a door from where the player stands and faces its handle.</summary>
+    public static void Approach(Item door)
+    {
+        Vector3 handle = door.transform.GetChild(0).GetChild(1).position;
+        To(handle + (Play.Player.transform.position - handle).normalized * 1f, 0f);
+        Face(handle);
+        Play.Do("wait 0.05");
+    }
+
+    /// <summary>Holds an axis for one frame, as a key pressed and let go.</summary>
+    public static void Press(string axis)
+    {
+        Play.Do("axis " + axis + " 1", "wait 0.02", "axis " + axis + " 0", "wait 0.02");
     }
 }

@@ -1,0 +1,134 @@
+using System.IO;
+using System.Linq;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Boot and saved progress, settings, character select and the demo build.</summary>
+public class MenuTests
+{
+    private static Transform Settings { get { return Menu.transform.GetChild(0).GetChild(1); } }
+    private static UserInterfaceManager Menu { get { return Object.FindAnyObjectByType<UserInterfaceManager>(); } }
+
+    private static string Text(Transform text)
+    {
+        return text.GetComponent<TextMeshProUGUI>().text;
+    }
+
+    [Fact]
+    public void Boot_loads_the_save_keeps_one_manager_saves_on_the_way_back_and_on_Exit_and_Delete_Save_restores_defaults()
+    {
+        string folder = Play.Saved(("quality", 0), ("predator_1_cleared_amount", 2));
+        Play.Boot(saveFolder: folder);
+        Assert.Equal(0, GameManager.quality);
+        Assert.Equal(60, GameManager.sensitivityLook);
+        Assert.Equal(2, Play.Manager.gameProgress[1].cleared);
+        Assert.True(Settings.GetChild(5).GetComponent<Button>().interactable);
+
+        Play.StartRound(1);
+        Play.Do("click GameManager.MainMenuReturn", "wait 0.5");
+        Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Single(Object.FindObjectsByType<GameManager>(FindObjectsSortMode.None));
+        Play.Do("click UserInterfaceManager.Quality 1", "click UserInterfaceManager.Exit");
+        Assert.True(Host.QuitRequested);
+
+        Play.Boot(saveFolder: folder);
+        Assert.Equal(1, GameManager.quality);
+        Assert.Equal(2, Play.Manager.gameProgress[1].cleared);
+        Play.Do("click UserInterfaceManager.DeleteSave", "wait 0.1");
+        Assert.False(File.Exists(Path.Combine(folder, "game_data.dat")));
+        Assert.Equal(2, GameManager.quality);
+        Assert.Equal(0, Play.Manager.gameProgress[1].cleared);
+        Assert.False(Settings.GetChild(5).GetComponent<Button>().interactable);
+        Assert.True(Settings.GetChild(0).GetChild(2).GetChild(0).gameObject.activeSelf);
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void Settings_set_the_frame_rate_student_predators_sensitivity_and_play_button_sounds()
+    {
+        Play.Boot();
+        foreach ((int level, int frameRate) in new[] { (0, 30), (1, 60), (2, 120) })
+        {
+            Play.Do("click UserInterfaceManager.Quality " + level);
+            Assert.Equal(frameRate, Application.targetFrameRate);
+            Assert.Equal(level, GameManager.quality);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(i == level, Settings.GetChild(0).GetChild(i).GetChild(0).gameObject.activeSelf);
+            }
+        }
+        Play.Do("click UserInterfaceManager.PredatorStudents true");
+        Assert.False(GameManager.predatorStudents);
+        Assert.False(Settings.GetChild(2).GetChild(0).GetChild(0).gameObject.activeSelf);
+        Play.Do("click UserInterfaceManager.PredatorStudents false");
+        Assert.False(GameManager.predatorStudents);
+        Play.Do("click GameManager.SensitivityAdjust 3.5");
+        Assert.Equal(70, GameManager.sensitivityLook);
+        Host.TakeSounds();
+        Play.Do("click UserInterfaceManager.ButtonSelectSound 1");
+        PlayedSound sound = Host.TakeSounds().Single();
+        Assert.Equal(("button back", "Menu"), (sound.Clip, sound.Source));
+    }
+
+    [Fact]
+    public void Character_select_shows_the_pick_its_traits_and_progress_unlocks_random_and_prey_and_starts_in_nightmare()
+    {
+        Play.Boot(saveFolder: Play.Saved(("predator_3_book", true), ("predator_3_cleared_amount", 1), ("predator_1_book", true)));
+        Play.Do("click UserInterfaceManager.StartGame 0");
+        Transform select = Menu.modelSelect, details = select.GetChild(1);
+        Assert.True(select.gameObject.activeSelf);
+        Assert.Equal("Predator Select", Text(select.GetChild(0)));
+        Assert.Equal("Bella", Text(details.GetChild(1).GetChild(0)));
+
+        Play.Do("click UserInterfaceManager.ModelSelect 3");
+        Assert.Equal(3, GameManager.predatorIndex);
+        Assert.Equal("Satie", Text(details.GetChild(1).GetChild(0)));
+        Assert.Equal("Wins: <color=green>1</color>", Text(details.GetChild(2).GetChild(0)));
+        Assert.Equal(Color.yellow, details.GetChild(2).GetChild(1).GetChild(0).GetComponent<TextMeshProUGUI>().color);
+        Assert.Equal("Collected", Text(details.GetChild(2).GetChild(2).GetChild(0)));
+        Assert.Equal("high body volume, makes loud noises, difficult to escape from when caught. ", Text(select.GetChild(2).GetChild(1)));
+        Transform summary = details.GetChild(0).GetChild(0);
+        Assert.False(summary.gameObject.activeSelf);
+        Play.Do("click UserInterfaceManager.SummaryToggle");
+        Assert.True(summary.gameObject.activeSelf);
+        Assert.Equal(0.08f, details.GetChild(0).GetChild(1).GetComponent<Image>().color.a, 3);
+        Assert.StartsWith("Satie is big", Text(summary));
+
+        Transform random = select.GetChild(3).GetChild(8);
+        Assert.Equal("88", random.name);
+        Assert.False(random.GetComponent<Button>().interactable);
+
+        Play.Do("click UserInterfaceManager.ModelSelectType true", "click UserInterfaceManager.ModelSelectUpdate 100");
+        Assert.Equal("Prey Select", Text(select.GetChild(0)));
+        Assert.Equal(new[] { "1", "0" }, Enumerable.Range(0, 11).Select(i => select.GetChild(3).GetChild(i)).Where(m => m.gameObject.activeSelf).Select(m => m.name));
+        Play.Do("click UserInterfaceManager.ModelSelect 1");
+        Assert.Equal(1, GameManager.playerIndex);
+
+        Play.Do("click UserInterfaceManager.ModelSelectType false", "click UserInterfaceManager.ModelSelectUpdate 100", "click UserInterfaceManager.ModelSelect 3");
+        Assert.True(details.GetChild(3).gameObject.activeSelf);
+        Play.Do("click UserInterfaceManager.NightmareMode true");
+        Assert.True(GameManager.hard);
+        Play.Do("wait 0.3", "click UserInterfaceManager.StartGame 1", "wait 0.5");
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.True(RenderSettings.fog);
+        Assert.Equal(Person.PersonName.Satie, Play.Level.predators.Single().personName);
+        Assert.Equal(Person.PersonName.Bella, Play.Player.personName);
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void Demo_starts_the_level_at_once_and_keeps_the_locked_settings_button_off()
+    {
+        Play.Boot(demo: true);
+        Assert.False(Settings.GetChild(3).GetComponent<Button>().interactable);
+        Play.Do("click UserInterfaceManager.StartGame 0");
+        Assert.False(Menu.modelSelect.gameObject.activeSelf);
+        Play.Do("wait 0.5");
+        Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(Play.Player);
+        Play.NoErrors();
+    }
+}
