@@ -194,9 +194,9 @@ public static class Commands
         if (menu)
         {
             screen.Append("settings: quality ").Append(Checked(menu.quality))
-                .Append(", predator gender ").Append(Checked(menu.transform.GetChild(0).GetChild(1).GetChild(1)))
+                .Append(", predator gender ").Append(Checked(menu.predatorGenderPreference))
                 .Append(", student predators ").Append(menu.studentPredators.GetChild(0).GetChild(0).gameObject.activeSelf ? "on" : "off")
-                .Append(", any-gender students ").Append(menu.transform.GetChild(0).GetChild(1).GetChild(4).GetChild(0).GetChild(0).gameObject.activeSelf ? "on" : "off")
+                .Append(", any-gender students ").Append(menu.anyGenderPredator.GetChild(0).GetChild(0).gameObject.activeSelf ? "on" : "off")
                 .Append(", nightmare ").AppendLine(menu.nightmare.GetChild(0).GetChild(0).gameObject.activeSelf ? "on" : "off");
         }
         if (manager && GameManager.userInterfaceData.gamePaused.activeSelf)

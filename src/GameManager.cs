@@ -118,9 +118,7 @@ public class GameManager : MonoBehaviour
             }
             userInterfaceData.gamePaused = canvasScreenSpace.transform.GetChild(1).gameObject;
             userInterfaceData.lookSensitivity = userInterfaceData.gamePaused.transform.GetChild(3).GetChild(7).GetChild(0).GetComponent<Slider>();
-            // Integer division truncates, so 60 gives a slider value of 3, and 70 would also give
-            // 3.
-            userInterfaceData.lookSensitivity.value = sensitivityLook / 20;
+            userInterfaceData.lookSensitivity.value = sensitivityLook / 20f;
             userInterfaceData.tipText = userInterfaceData.gamePaused.transform.GetChild(4).GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>();
             userInterfaceData.displayScreenText = canvasScreenSpace.transform.GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>();
             userInterfaceData.game = canvasScreenSpace.transform.GetChild(0).GetComponent<Image>();
@@ -193,7 +191,6 @@ public class GameManager : MonoBehaviour
         }
         ResetUI(true);
         start = false;
-        audioSource.Stop();
         float time = 0f;
         canvasScreenSpace.gameObject.SetActive(true);
         userInterfaceData.displayScreenText.transform.parent.gameObject.SetActive(true);
@@ -206,6 +203,7 @@ public class GameManager : MonoBehaviour
                 yield return null;
             }
         }
+        audioSource.Stop();
         AsyncOperation asyncOperation = SceneManager.LoadSceneAsync(sceneIndex);
         while (!asyncOperation.isDone)
         {
@@ -383,7 +381,7 @@ public class GameManager : MonoBehaviour
                 Time.timeScale = 0f;
                 userInterfaceData.game.gameObject.SetActive(false);
                 userInterfaceData.gamePaused.SetActive(true);
-                userInterfaceData.lookSensitivity.value = sensitivityLook / 20;
+                userInterfaceData.lookSensitivity.value = sensitivityLook / 20f;
                 TipsUpdate(false);
                 Cursor.lockState = CursorLockMode.None;
                 Cursor.visible = true;
@@ -839,11 +837,10 @@ public class GameManager : MonoBehaviour
         for (int i = 0; i < people.Length; i++)
         {
             int index = i;
-            // The loop stops at index 5, so only people 0 to 4 get progress entries. Save and Load
-            // only handle the keys that exist here.
+            // People 5 to 8 are the counterparts, kept under the progress keys -1 to -4.
             if (i > 4 && i < 9) 
             {
-                break;
+                index = 4 - i;
             }
             gameProgress.Add(index, new GameProgress(people[i]));
         }

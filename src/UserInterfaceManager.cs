@@ -45,9 +45,15 @@ public class UserInterfaceManager : MonoBehaviour
         // Reapplies the stored quality level so frame rate and checkmarks match it on load.
         Quality(GameManager.quality);
 
+        predatorGenderPreference = settings.GetChild(1);
+        PredatorPreference(GameManager.predatorGenderPreference);
+
         studentPredators = settings.GetChild(2);
         // Passing false only refreshes the checkmark from the stored value without toggling it.
         PredatorStudents(false);
+
+        anyGenderPredator = settings.GetChild(4);
+        PredatorPreyPreference(false);
 
         nightmare = modelSelect.GetChild(1).GetChild(3);
         // Same as above for nightmare mode.
@@ -114,10 +120,20 @@ public class UserInterfaceManager : MonoBehaviour
 
     public void PredatorPreference(int locked)
     {
+        GameManager.predatorGenderPreference = locked;
+
+        for (int i = 0; i < predatorGenderPreference.childCount; i++)
+        {
+            predatorGenderPreference.GetChild(i).GetChild(0).gameObject.SetActive(locked == i);
+        }
     }
 
     public void PredatorPreyPreference(bool locked)
     {
+        if (locked)
+            GameManager.predatorStudentGenderLock = !GameManager.predatorStudentGenderLock;
+        // The any-gender checkmark shows while the lock is off.
+        anyGenderPredator.GetChild(0).GetChild(0).gameObject.SetActive(!GameManager.predatorStudentGenderLock);
     }
 
     public void PredatorStudents(bool locked)
@@ -195,6 +211,7 @@ public class UserInterfaceManager : MonoBehaviour
                         index = 1;
                     else if (GameManager.predatorGenderPreference == 1 && index >= 0)
                         index = -1;
+                    GameManager.predatorIndex = index;
                 }
                 else
                 {
@@ -292,7 +309,7 @@ public class UserInterfaceManager : MonoBehaviour
             {
                 bool bookCollected = !preySelect && index < 88 && GameManager.instance.gameProgress[index].escapedWithBook;
                 details.GetChild(3).gameObject.SetActive(bookCollected);
-                if (GameManager.hard)
+                if (GameManager.hard && !bookCollected)
                     NightmareMode(true);
             }
         }

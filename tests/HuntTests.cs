@@ -273,7 +273,9 @@ public class HuntTests
         Play.Do("axis MoveZ 0");
         Assert.True(GameManager.userInterfaceData.displayScreenText.gameObject.activeInHierarchy);
         Assert.Contains(Host.TakeSounds(), s => s.Clip == "escaped");
-        Play.Do("wait 3.5");
+        Play.Do("wait 1");
+        Assert.True(Play.Manager.audioSource.isPlaying);
+        Play.Do("wait 2.5");
         Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Play.Do("wait 1");
         Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);

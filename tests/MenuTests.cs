@@ -131,4 +131,86 @@ public class MenuTests
         Assert.NotNull(Play.Player);
         Play.NoErrors();
     }
+
+    [Fact]
+    public void Gender_settings_set_their_values_and_checkmarks_and_come_back_from_the_save()
+    {
+        string folder = Play.Saved(("quality", 2));
+        Play.Boot(saveFolder: folder);
+        Transform gender = Settings.GetChild(1), anyGender = Settings.GetChild(4).GetChild(0).GetChild(0);
+        Assert.True(gender.GetChild(0).GetChild(0).gameObject.activeSelf && !gender.GetChild(1).GetChild(0).gameObject.activeSelf);
+        Assert.False(anyGender.gameObject.activeSelf);
+        Play.Do("click UserInterfaceManager.PredatorPreference 1", "click UserInterfaceManager.PredatorPreyPreference true", "click UserInterfaceManager.PredatorPreyPreference false");
+        Assert.Equal(1, GameManager.predatorGenderPreference);
+        Assert.False(GameManager.predatorStudentGenderLock);
+        Assert.True(!gender.GetChild(0).GetChild(0).gameObject.activeSelf && gender.GetChild(1).GetChild(0).gameObject.activeSelf);
+        Assert.True(anyGender.gameObject.activeSelf);
+        Play.Do("click UserInterfaceManager.Exit");
+
+        Play.Boot(saveFolder: folder);
+        Assert.Equal(1, GameManager.predatorGenderPreference);
+        Assert.False(GameManager.predatorStudentGenderLock);
+        Assert.True(Settings.GetChild(1).GetChild(1).GetChild(0).gameObject.activeSelf && Settings.GetChild(4).GetChild(0).GetChild(0).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Male_predators_use_the_counterparts_progress_keys_and_start_one_of_them()
+    {
+        string folder = Play.Saved(("predator_gender_preference", 1), ("predator_-2_cleared_amount", 3));
+        Play.Boot(2, saveFolder: folder);
+        Assert.Equal(3, Play.Manager.gameProgress[-2].cleared);
+        Play.Do("click UserInterfaceManager.StartGame 0");
+        Assert.Equal(new[] { "-1", "-2", "-3", "-4", "88" }, Enumerable.Range(0, 9).Where(i => i % 2 == 0).Select(i => Menu.modelSelect.GetChild(3).GetChild(i).name));
+        Play.Do("click UserInterfaceManager.ModelSelect -2", "wait 0.3", "click UserInterfaceManager.StartGame 1", "wait 1.5");
+        Assert.Equal("Tulpy (M)(Clone)", Play.Level.predators.Single().name);
+        Play.Do("click GameManager.MainMenuReturn", "wait 0.5");
+        EasyFileSaveCheck(folder, "predator_-2_cleared_amount", 3);
+        Play.NoErrors();
+    }
+
+    private static void EasyFileSaveCheck(string folder, string key, int value)
+    {
+        Host.SaveFolder = folder;
+        TigerForge.EasyFileSave save = new TigerForge.EasyFileSave("game_data");
+        Assert.True(save.Load());
+        Assert.Equal(value, save.GetInt(key, -100));
+    }
+
+    [Fact]
+    public void Sensitivity_comes_back_to_the_slider_as_stored_over_20_on_load_and_on_pause()
+    {
+        Play.Boot(3, saveFolder: Play.Saved(("sensitivity", 70)));
+        Assert.Equal(3.5f, GameManager.userInterfaceData.lookSensitivity.value);
+        Play.StartRound(1);
+        Play.Do("click GameManager.SensitivityAdjust 4");
+        Walk.Press("Menu");
+        Assert.Equal(4f, GameManager.userInterfaceData.lookSensitivity.value);
+        Play.Do("click GameManager.SensitivityAdjust 3.55");
+        Walk.Press("Menu");
+        Walk.Press("Menu");
+        Assert.Equal(3.55f, GameManager.userInterfaceData.lookSensitivity.value, 5);
+        Assert.Equal(71, GameManager.sensitivityLook);
+    }
+
+    [Fact]
+    public void Select_keeps_nightmare_on_where_the_book_was_collected_and_stores_the_predator_it_shows()
+    {
+        Play.Boot(4, saveFolder: Play.Saved(("predator_3_book", true), ("predator_1_cleared_amount", 1), ("predator_2_cleared_amount", 1),
+            ("predator_3_cleared_amount", 1), ("predator_4_cleared_amount", 1)));
+        Play.Do("click UserInterfaceManager.StartGame 0", "click UserInterfaceManager.ModelSelect 3", "click UserInterfaceManager.NightmareMode true", "click UserInterfaceManager.ModelSelect 3");
+        Assert.True(GameManager.hard);
+        Play.Do("click UserInterfaceManager.ModelSelect 2");
+        Assert.False(GameManager.hard);
+
+        Play.Do("click UserInterfaceManager.ModelSelect 88");
+        Assert.Equal(88, GameManager.predatorIndex);
+        Play.Do("wait 0.3", "click UserInterfaceManager.StartGame 0");
+        Assert.Equal("Bella", Text(Menu.modelSelect.GetChild(1).GetChild(1).GetChild(0)));
+        Assert.Equal(1, GameManager.predatorIndex);
+        Play.Do("click UserInterfaceManager.PredatorPreference 1", "wait 0.3", "click UserInterfaceManager.StartGame 0");
+        Assert.Equal(-1, GameManager.predatorIndex);
+        Play.Do("click UserInterfaceManager.PredatorPreference 0", "wait 0.3", "click UserInterfaceManager.StartGame 0", "wait 0.3", "click UserInterfaceManager.StartGame 1", "wait 1.5");
+        Assert.Equal(Person.PersonName.Bella, Play.Level.predators.Single().personName);
+        Play.NoErrors();
+    }
 }
