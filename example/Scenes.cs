@@ -280,7 +280,7 @@ public static class Scenes
         Host.OnTrigger(animator, "Regurgitate", 1f, "NewEventNext", -2);
         Host.OnTrigger(animator, "StruggleTop", 1.2f, "NewEventNext", 3);
         Host.OnTrigger(animator, "StruggleBottom", 1.2f, "NewEventNext", 3);
-        Host.OnTrigger(animator, "IdleWait", 2f, "NewEventNext", 0);
+        Host.OnTrigger(animator, "Next", 1f, "NewEventNext", 0);
         return root;
     }
 

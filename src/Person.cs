@@ -591,7 +591,7 @@ public class Person : MonoBehaviour
             /// </summary>
             public float CheckTimeSet()
             {
-                float f_loss = CHECK_TIME - CHECK_TIME * (this.capacityCurrent / this.capacity);
+                float f_loss = CHECK_TIME - CHECK_TIME * ((float)this.capacityCurrent / this.capacity);
                 float f_3rd = f_loss * 0.8f;
                 f_loss = Random.Range(f_loss - f_3rd, f_loss + f_3rd);
                 return Mathf.Clamp(f_loss, 8f, CHECK_TIME * 2);
@@ -2206,6 +2206,12 @@ public class Person : MonoBehaviour
     }
     private void IdleLongCheck()
     {
+        this.idlePoseTimer -= Time.deltaTime;
+        if (this.idlePoseTimer <= 0f)
+        {
+            this.idlePoseTimer = 16f;
+            this.animator.SetTrigger(this.animator_IdleWait);
+        }
     }
     private void SightCheck()
     {
@@ -2406,7 +2412,7 @@ public class Person : MonoBehaviour
                             Person person = GameManager.instance.sceneData.preys[i];
                             if (person.player && person.gameObject != this.gameObject && person.IsActiveInPlay)
                             {
-                                if (!this.personData.person.body.belly.HasSpaceForPrey(this, person))
+                                if (!this.personData.person.body.belly.HasSpaceForPrey(this.personData.person, person))
                                 {
                                     continue;
                                 }
@@ -3984,7 +3990,7 @@ public class Person : MonoBehaviour
                         }
                     }
                     Vector3 direction = person.HeadPosition - this.MidPosition;
-                    if (Vector3.Angle(person.body.headTransform.forward, this.MidPosition) < SIGHTANGLE || direction.magnitude < 8)
+                    if (Vector3.Angle(person.body.headTransform.forward, this.MidPosition - person.HeadPosition) < SIGHTANGLE || direction.magnitude < 8)
                     {
                         if (!Physics.Raycast(this.MidPosition, direction, direction.magnitude, 9))
                         {

@@ -151,7 +151,6 @@ namespace UnityEngine
         internal static readonly List<Animator> all = new List<Animator>();
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-        private readonly HashSet<int> triggers = new HashSet<int>();
         private readonly Dictionary<AnimationEvent, float> repeatTimers = new Dictionary<AnimationEvent, float>();
         private readonly List<(double at, AnimationEvent animationEvent)> scheduled = new List<(double, AnimationEvent)>();
         private readonly Dictionary<Transform, Quaternion> restPose = new Dictionary<Transform, Quaternion>();
@@ -188,16 +187,22 @@ namespace UnityEngine
             this.floats[id] = dampTime <= 0f ? value : current + (value - current) * Math.Min(1f, deltaTime / dampTime);
         }
 
+        /// <summary>
+        /// A trigger that a host-attached clip answers is used up by it; any other stays set, as
+        /// no transition consumes it.
+        /// </summary>
         public void SetTrigger(int id)
         {
-            this.triggers.Add(id);
+            bool consumed = false;
             foreach (AnimationEvent animationEvent in this.events)
             {
                 if (animationEvent.trigger == id)
                 {
                     this.scheduled.Add((Engine.time + animationEvent.delay, animationEvent));
+                    consumed = true;
                 }
             }
+            this.bools[id] = !consumed;
         }
 
         private void Fire(AnimationEvent animationEvent)
@@ -213,7 +218,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The animation pass: every enabled animator puts its bones back in their rest pose and
-        /// fires the events that are due; triggers are used up.
+        /// fires the events that are due.
         /// </summary>
         internal static void StepAll()
         {
@@ -252,7 +257,6 @@ namespace UnityEngine
                         animator.Fire(animationEvent);
                     }
                 }
-                animator.triggers.Clear();
             }
         }
 

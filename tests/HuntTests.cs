@@ -138,7 +138,7 @@ public class HuntTests
     }
 
     [Fact]
-    public void Ligeska_influences_a_student_who_then_points_the_player_out()
+    public void Ligeska_influences_a_student_who_then_points_the_player_out_even_when_she_is_full()
     {
         Play.Boot(3);
         Play.StartRound(4);
@@ -151,6 +151,9 @@ public class HuntTests
         Assert.Equal(student, ligeska.personData.person);
         Assert.Equal(Person.PersonOther.Relation.Effected, ligeska.personData.relation);
         Play.Do("wait 5");
+        // A full Ligeska still has room: past 40% prey, only the new prey's size counts.
+        ligeska.body.belly.preyAmount = 200;
+        ligeska.body.belly.capacityCurrent = ligeska.body.belly.capacity;
         Host.TakeSounds();
         Play.Player.transform.position = student.transform.position + student.body.headTransform.forward * 4f;
         Until(() => Host.TakeSounds().Any(s => s.Clip == "there they are" && s.From == student.audioSource[0]), 6f);
@@ -158,16 +161,29 @@ public class HuntTests
     }
 
     [Fact]
-    public void Witnesses_of_a_swallowing_panic_and_flee_to_a_far_stored_spot()
+    public void Witnesses_near_or_facing_a_swallowing_panic_and_flee_to_a_far_stored_spot()
     {
-        Person witness = null;
+        Person near = null, away = null;
+        Person[] facing = null;
         Swallowed(1, () =>
         {
-            witness = Student(0);
-            witness.transform.position = Play.Player.transform.position + Chaser.transform.right * 3f;
+            near = Student(0);
+            near.transform.position = Play.Player.transform.position + Chaser.transform.right * 3f;
+            Vector3 chaser = Chaser.transform.position;
+            facing = new[] { Student(1), Student(2) };
+            for (int i = 0; i < facing.Length; i++)
+            {
+                facing[i].transform.position = chaser + new Vector3(i * 4f - 2f, 0f, 14f);
+                facing[i].transform.rotation = Quaternion.LookRotation(chaser - facing[i].transform.position);
+            }
+            away = Student(3);
+            away.transform.position = chaser + new Vector3(6f, 0f, 12f);
+            away.transform.rotation = Quaternion.LookRotation(away.transform.position - chaser);
         });
-        Assert.True(Play.Get<bool>(witness, "panic"));
-        Assert.Contains(Play.Get<Vector3>(witness, "positionDestination"), Play.Level.positionsStored);
+        Assert.True(Play.Get<bool>(near, "panic"));
+        Assert.Contains(Play.Get<Vector3>(near, "positionDestination"), Play.Level.positionsStored);
+        Assert.Contains(facing, witness => Play.Get<bool>(witness, "panic"));
+        Assert.False(Play.Get<bool>(away, "panic"));
         Play.NoErrors();
     }
 

@@ -200,4 +200,20 @@ public class PlayerTests
         Assert.Contains(Host.TakeSounds(), s => s.Clip == "soft step" && s.Source == tulpy.name);
         Play.NoErrors();
     }
+
+    [Fact]
+    public void Standing_still_for_16_seconds_strikes_the_long_idle_pose_and_starts_the_count_again()
+    {
+        Play.Boot(3);
+        Play.StartRound(1);
+        Play.Player.transform.position = new Vector3(30f, Scenes.Height(Scenes.Upstairs), 50f);
+        Animator animator = Play.Player.GetComponent<Animator>();
+        int idleWait = Animator.StringToHash("IdleWait");
+        Play.Do("wait 15.5");
+        Assert.False(animator.GetBool(idleWait));
+        Play.Do("wait 0.6");
+        Assert.True(animator.GetBool(idleWait));
+        Assert.InRange(Play.Get<float>(Play.Player, "idlePoseTimer"), 15f, 16f);
+        Play.NoErrors();
+    }
 }

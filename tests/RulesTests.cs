@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -160,5 +161,18 @@ public class RulesTests
         Assert.Equal(new[] { paths[3], paths[0], paths[1] }, walker.patrolPathsDestination);
         PatrolPath.InsertCheck(1, paths[4], walker);
         Assert.Equal(new[] { paths[3], paths[4], paths[0] }, walker.patrolPathsDestination);
+    }
+
+    [Fact]
+    public void CheckTimeSet_shrinks_the_interval_as_the_belly_fills()
+    {
+        Host.Seed(5);
+        Person.Body.Belly belly = new Person.Body.Belly { capacity = 20, capacityCurrent = 10 };
+        float[] half = Enumerable.Range(0, 200).Select(_ => belly.CheckTimeSet()).ToArray();
+        // 32 s less the filled half is 16 s, give or take 80%, and never under 8 s.
+        Assert.InRange(half.Min(), 8f, 8f);
+        Assert.InRange(half.Max(), 20f, 16f * 1.8f);
+        belly.capacityCurrent = 0;
+        Assert.InRange(Enumerable.Range(0, 200).Select(_ => belly.CheckTimeSet()).Max(), 32f, 32f * 1.8f);
     }
 }
