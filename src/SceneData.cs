@@ -232,9 +232,9 @@ public class SceneData : MonoBehaviour {
                 Person person = cols[i].GetComponent<Person>();
 
                 if (!person.player) {
-                    // Any non-player or trapped or dead prey in the exit ends the check for this
-                    // frame.
-                    break;
+                    // A student in the exit is passed over; a trapped or dead player ends the check
+                    // for this frame.
+                    continue;
                 }
 
                 Person.State state = person.state;
@@ -338,7 +338,7 @@ public class SceneData : MonoBehaviour {
                 if (GameManager.predatorStudents) { // P88 Only spawns students
                     // Random.Range(0, n + 1) >= 0 always holds, so only studentCount decides here.
                     if (Random.Range(0, totalForAllSpawning + 1) >= 0 && studentCount > 0) {
-                        personIndex = Random.Range(0, 3) + 1;
+                        personIndex = Random.Range(0, 4) + 1;
                         int genderToFind = GameManager.predatorGenderPreference;
                         isStudent = true;
 
@@ -584,11 +584,11 @@ public class SceneData : MonoBehaviour {
 
             while (currentObjectCount > checkWhenObjectCountFull) {
                 currentObjectCount -= 1;
-                // Each location group's children were just appended, so the last
-                // currentObjectCount entries are this group's; the range keeps removals inside the
-                // group. Example: list of 20 with 6 new children and a cap of 4 removes from
-                // 15..19, then from 16..19 on the next pass.
-                int possibleDeletable = Random.Range(itemLocationsList.Count - currentObjectCount, itemLocationsList.Count);//-1 because candidate object are last
+                // Each location group's children were just appended, so after the decrement the last
+                // currentObjectCount + 1 entries are this group's; the range keeps removals inside
+                // the group. Example: list of 20 with 6 new children and a cap of 4 removes from
+                // 14..19, then from 14..18 on the next pass.
+                int possibleDeletable = Random.Range(itemLocationsList.Count - currentObjectCount - 1, itemLocationsList.Count);//-1 because candidate object are last
                 itemLocationsList.RemoveAt(possibleDeletable);
             }
         }
@@ -731,9 +731,9 @@ public class SceneData : MonoBehaviour {
         while (items.Count > 0) {
             int itemSelect = Random.Range(0, items.Count);
 
-            // Random.Range(0, 4) > 1 is true for 2 and 3 only, so half the items avoid unlocked
+            // Random.Range(0, 4) > 2 is true for 3 only, so a quarter of the items avoid unlocked
             // spots and go behind locked doors.
-            bool avoidLock = Random.Range(0, 4) > 1; //1/4 locked
+            bool avoidLock = Random.Range(0, 4) > 2; //1/4 locked
             List<ItemFloorsSorted> itemLocationCandaidate = new List<ItemFloorsSorted>();
             int floorSelect = Random.Range(0, 10);
 
@@ -911,6 +911,7 @@ public class SceneData : MonoBehaviour {
             float localistanceAmplitute = localistance.magnitude;
 
             if (localistanceAmplitute > magnitudeStore) {
+                magnitudeStore2 = magnitudeStore;
                 magnitudeStore = localistanceAmplitute;
                 storeFurthest[1] = storeFurthest[0];
                 storeFurthest[0] = positionsStored[i];

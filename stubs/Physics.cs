@@ -1,6 +1,7 @@
 // Stand-in for the game engine's physics (UnityEngine.Physics, colliders, Rigidbody): plain ray,
-// sphere and overlap tests over the colliders' world bounds, and bodies that move by their
-// velocity, fall, land on what is below them and report OnCollisionEnter. No other contact solving.
+// sphere and overlap tests over the colliders' world bounds (overlaps give the nearest first), and
+// bodies that move by their velocity, fall, land on what is below them and report OnCollisionEnter.
+// No other contact solving.
 using System;
 using System.Collections.Generic;
 
@@ -229,46 +230,22 @@ namespace UnityEngine
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask)
         {
-            int count = 0;
-            foreach (Collider collider in Collider.Live())
-            {
-                if (count == results.Length)
-                {
-                    break;
-                }
-                if (!collider.OnLayer(layerMask))
-                {
-                    continue;
-                }
-                Bounds bounds = collider.WorldBounds();
-                Vector3 nearest = Clamp(position, bounds);
-                if ((nearest - position).magnitude <= radius)
-                {
-                    results[count++] = collider;
-                }
-            }
-            return count;
+            return Fill(position, results, layerMask, bounds => (Clamp(position, bounds) - position).magnitude <= radius);
         }
 
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int mask)
         {
             Bounds box = new Bounds(center - halfExtents, center + halfExtents);
-            int count = 0;
-            foreach (Collider collider in Collider.Live())
-            {
-                if (count == results.Length)
-                {
-                    break;
-                }
-                if (!collider.OnLayer(mask))
-                {
-                    continue;
-                }
-                if (box.Intersects(collider.WorldBounds()))
-                {
-                    results[count++] = collider;
-                }
-            }
+            return Fill(center, results, mask, bounds => box.Intersects(bounds));
+        }
+
+        /// <summary>Fills the buffer with the colliders met, nearest to the centre first; gives the count.</summary>
+        private static int Fill(Vector3 center, Collider[] results, int layerMask, Func<Bounds, bool> meets)
+        {
+            List<Collider> met = Collider.Live().FindAll(c => c.OnLayer(layerMask) && meets(c.WorldBounds()));
+            met.Sort((a, b) => (Clamp(center, a.WorldBounds()) - center).magnitude.CompareTo((Clamp(center, b.WorldBounds()) - center).magnitude));
+            int count = Math.Min(met.Count, results.Length);
+            met.CopyTo(0, results, 0, count);
             return count;
         }
 

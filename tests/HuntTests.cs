@@ -46,7 +46,9 @@ public class HuntTests
     {
         Host.TakeSounds();
         Play.Do(commands, "wait 1", "axis MoveZ 0", "wait 0.3");
-        return Host.TakeSounds().Where(s => s.From == Play.Player.audioSource[0] && s.Clip.StartsWith("footstep")).ToList();
+        List<PlayedSound> steps = Host.TakeSounds().Where(s => s.From == Play.Player.audioSource[0] && s.Clip.StartsWith("footstep")).ToList();
+        Assert.NotEmpty(steps);
+        return steps;
     }
 
     [Fact]
@@ -54,24 +56,13 @@ public class HuntTests
     {
         Play.Boot(3);
         Play.StartRound(1);
-        Assert.All(Steps("axis MoveZ 1"), s => Assert.Equal((0.002f, 16f), (s.Volume, s.MaxDistance)));
-        Play.Do("axis MoveZ 1", "wait 0.1");
-        Walk.Press("Run");
-        Assert.All(Steps("wait 0"), s => Assert.Equal((0.008f, 32f), (s.Volume, s.MaxDistance)));
-        Walk.Press("Crouch");
-        Assert.All(Steps("axis MoveZ 1"), s => Assert.Equal((0.0005f, 4f), (s.Volume, s.MaxDistance)));
-        Walk.Press("Crouch");
-
-        Vector3 ear = Play.Player.transform.position;
         Person open = Student(0), walled = Student(1), below = Student(2);
-        open.transform.position = ear + new Vector3(0f, 0f, 6f);
-        walled.transform.position = new Vector3(-9f, 0f, -20f);
         Play.Player.transform.position = new Vector3(-1f, 0f, -18f);
+        walled.transform.position = new Vector3(-9f, 0f, -20f);
         below.transform.position = new Vector3(-1f, Scenes.Height(Scenes.Basement), -14f);
-        Play.Do("wait 0.05");
-        Host.TakeSounds();
         open.transform.position = Play.Player.transform.position + new Vector3(0f, 0f, 6f);
         Play.Do("wait 0.05");
+        Host.TakeSounds();
         foreach (Person student in new[] { open, walled, below })
         {
             student.NewEventMove(0);
@@ -81,6 +72,14 @@ public class HuntTests
         Assert.Equal(16f, Heard(open).MaxDistance);
         Assert.Equal(16f * 0.75f, Heard(walled).MaxDistance);
         Assert.Equal((0.001f * 0.75f, 16f * 0.75f * 0.75f), (Heard(below).Volume, Heard(below).MaxDistance));
+
+        Assert.All(Steps("axis MoveZ 1"), s => Assert.Equal((0.002f, 16f), (s.Volume, s.MaxDistance)));
+        Play.Do("axis MoveZ 1", "wait 0.1");
+        Walk.Press("Run");
+        Assert.All(Steps("wait 0"), s => Assert.Equal((0.008f, 32f), (s.Volume, s.MaxDistance)));
+        Walk.Press("Crouch");
+        Assert.All(Steps("axis MoveZ 1"), s => Assert.Equal((0.0005f, 4f), (s.Volume, s.MaxDistance)));
+        Walk.Press("Crouch");
 
         Play.Player.transform.position = new Vector3(30f, Scenes.Height(Scenes.Upstairs), 50f);
         Until(() => Play.Get<float>(Chaser, "alertResistTimer") <= 0f, 90f);
@@ -96,7 +95,7 @@ public class HuntTests
         Play.Do("wait 1");
         Assert.True((Chaser.transform.position - target).magnitude < away - 1f);
         Play.NoErrors();
-        }
+    }
 
     [Fact]
     public void AI_idles_then_patrols_linked_paths_students_wander_stored_spots_sight_starts_a_chase_and_a_lost_prey_is_searched_for()
@@ -113,8 +112,11 @@ public class HuntTests
         Assert.Equal(Person.State.Chase, chaser.state);
         Assert.Equal(Play.Player, chaser.personData.person);
 
-        Vector3 hidden = new Vector3(-9f, 0f, 45f);
-        Assert.True(Physics.Raycast(chaser.HeadPosition, hidden + Vector3.up * 1.4f - chaser.HeadPosition, 60f, 1));
+        // A spot in a side room behind its wall, far enough that the chaser coming straight at it
+        // does not pass the wall before the sight it has left runs out.
+        Vector3 hidden = Enumerable.Range(0, 20).Select(i => new Vector3((i % 2) * 18f - 9f, 0f, (i / 4) * 20f - 40f + (i / 2 % 2) * 6f - 3f))
+            .Where(spot => (spot - chaser.transform.position).magnitude < 30f && Physics.Raycast(chaser.HeadPosition, spot + Vector3.up * 1.4f - chaser.HeadPosition, 60f, 1))
+            .OrderBy(spot => (spot - chaser.transform.position).magnitude).Last();
         Play.Player.transform.position = hidden;
         Play.Do("wait 1.5");
         Assert.Equal(hidden, Play.Get<Vector3>(chaser, "positionTargetLast"));
@@ -154,9 +156,10 @@ public class HuntTests
         // A full Ligeska still has room: past 40% prey, only the new prey's size counts.
         ligeska.body.belly.preyAmount = 200;
         ligeska.body.belly.capacityCurrent = ligeska.body.belly.capacity;
+        Until(() => Play.Get<float>(student, "sightTimer") < 0.05f, 4f, Host.FrameLength);
         Host.TakeSounds();
-        Play.Player.transform.position = student.transform.position + student.body.headTransform.forward * 4f;
-        Until(() => Host.TakeSounds().Any(s => s.Clip == "there they are" && s.From == student.audioSource[0]), 6f);
+        Before(student, 4f);
+        Until(() => Host.TakeSounds().Any(s => s.Clip == "there they are" && s.From == student.audioSource[0]), 1f, Host.FrameLength);
         Play.NoErrors();
     }
 
@@ -223,7 +226,7 @@ public class HuntTests
     [Fact]
     public void Caught_shows_the_trapped_HUD_and_struggling_shortens_the_gurgle_until_the_player_is_thrown_up()
     {
-        Person.Body.Belly belly = Swallowed(11);
+        Person.Body.Belly belly = Swallowed(3);
         Transform hud = GameManager.userInterfaceData.game.transform;
         Assert.True(hud.GetChild(1).gameObject.activeSelf && !hud.GetChild(0).gameObject.activeSelf);
         Until(() => GameManager.userInterfaceData.gameplayText.gameObject.activeSelf, 12f);
@@ -267,14 +270,23 @@ public class HuntTests
     [Fact]
     public void Escape_through_the_unlocked_entrance_wins_credits_the_predator_saves_and_returns_to_the_menu()
     {
-        Play.Boot(6);
-        Play.StartRound(1);
-        Play.Level.doorsToUnlockForKey = 1;
-        Walk.PickUp(Named("SecurityRoom Key"));
-        Walk.Approach(Object.FindObjectsByType<Item>(FindObjectsSortMode.None).First(i => i.itemtype == Item.ItemType.Door && i.itemIndex == Item.ItemIndex.SecurityRoom));
-        Walk.Press("Interact");
-        Play.Do("wait 0.5");
-        Item exitKey = Named("Exit Key");
+        // A layout where the first unlocked door brings the exit key out on the ground floor.
+        Item exitKey = null;
+        Play.StartRoundWhere(() =>
+        {
+            (Item key, Item door) = Play.LooseKey();
+            if (key == null)
+            {
+                return false;
+            }
+            Play.Level.doorsToUnlockForKey = 1;
+            Walk.PickUp(key);
+            Walk.Approach(door);
+            Walk.Press("Interact");
+            Play.Do("wait 0.5");
+            exitKey = Object.FindObjectsByType<Item>(FindObjectsSortMode.None).FirstOrDefault(i => i.name == "Exit Key");
+            return exitKey != null && Mathf.Abs(exitKey.transform.position.y) < 1f && Play.Player.IsActiveInPlay;
+        }, 32);
         Walk.PickUp(exitKey);
         Assert.Equal(exitKey, Play.Player.inventory[0]);
         Item[] entrance = Object.FindObjectsByType<Item>(FindObjectsSortMode.None).Where(i => i.itemtype == Item.ItemType.Door && i.itemIndex == Item.ItemIndex.Entrance).ToArray();
@@ -301,7 +313,7 @@ public class HuntTests
         Assert.True(save.Load());
         Assert.Equal(1, save.GetInt("predator_1_cleared_amount", 0));
         Play.NoErrors();
-        }
+    }
 
     [Fact]
     public void Escape_credits_the_book_a_hard_clear_and_another_student_capped_at_99_and_digesting_every_chaser_wins()

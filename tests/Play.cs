@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using StandIn;
 using UnityEngine;
@@ -42,6 +43,37 @@ internal static class Play
         }
         save.Save();
         return Host.SaveFolder;
+    }
+
+    /// <summary>Starts rounds from the seed on until the level is laid out as the test needs it.</summary>
+    public static void StartRoundWhere(Func<bool> layout, int seed = 1, int predator = 1, string saveFolder = null)
+    {
+        for (; ; seed++)
+        {
+            Assert.True(seed < 100, "no such layout");
+            Boot(seed, saveFolder: saveFolder);
+            StartRound(predator);
+            if (layout())
+            {
+                return;
+            }
+        }
+    }
+
+    /// <summary>A ground-floor key lying in the open whose ground-floor door is locked, with that door; or nulls.</summary>
+    public static (Item key, Item door) LooseKey()
+    {
+        Item[] items = UnityEngine.Object.FindObjectsByType<Item>(FindObjectsSortMode.None);
+        foreach (Item key in items.Where(i => i.itemtype == Item.ItemType.Key && Mathf.Abs(i.transform.position.y) < 1f)
+            .OrderBy(i => (i.transform.position - Player.transform.position).magnitude))
+        {
+            Item door = items.FirstOrDefault(d => d.itemtype == Item.ItemType.Door && d.itemIndex == key.itemIndex && Mathf.Abs(d.transform.position.y) < 1f);
+            if (door != null && Level.roomsLocked[key.itemIndex].locked && !Level.roomsLocked[key.inroomIndex].locked)
+            {
+                return (key, door);
+            }
+        }
+        return (null, null);
     }
 
     /// <summary>Runs typed commands, one a line, and gives back what they printed.</summary>

@@ -16,9 +16,10 @@ public class PlayerTests
         return Object.FindObjectsByType<Item>(FindObjectsSortMode.None).First(i => i.itemtype == Item.ItemType.Door && i.itemIndex == room);
     }
 
-    private static Item Nearest(Item.ItemType type)
+    /// <summary>The nearest loose item on the ground floor that goes in the second hand.</summary>
+    private static Item NearestLoose()
     {
-        return Object.FindObjectsByType<Item>(FindObjectsSortMode.None).Where(i => i.itemtype == type && i.transform.position.y < 1f && i.transform.position.y > -1f)
+        return Object.FindObjectsByType<Item>(FindObjectsSortMode.None).Where(i => i.itemtype is Item.ItemType.Paper or Item.ItemType.Food && i.interactable && Mathf.Abs(i.transform.position.y) < 1f)
             .OrderBy(i => (i.transform.position - Play.Player.transform.position).magnitude).First();
     }
 
@@ -63,9 +64,8 @@ public class PlayerTests
     [Fact]
     public void Interact_picks_up_switches_drops_takes_from_a_student_and_unlocks_the_door_that_brings_the_exit_key()
     {
-        Play.Boot(6);
-        Play.StartRound(1);
-        Item key = Named("SecurityRoom Key");
+        Play.StartRoundWhere(() => Play.LooseKey().key != null);
+        (Item key, Item door) = Play.LooseKey();
         Walk.To(key.transform.position);
         Walk.LookDown(45f);
         Play.Do("wait 0.05");
@@ -73,11 +73,11 @@ public class PlayerTests
         Walk.Press("Interact");
         Walk.LookDown(-45f);
         Assert.Equal(key, Play.Player.inventory[0]);
-        Assert.Equal("SecurityRoom Key", GameManager.userInterfaceData.itemUIText[0].text);
+        Assert.Equal(key.name, GameManager.userInterfaceData.itemUIText[0].text);
         Play.Do("wait 0.1");
         Assert.Equal(Play.Player.body.handTransform[0].position, key.transform.position);
 
-        Walk.PickUp(Nearest(Item.ItemType.Paper));
+        Walk.PickUp(NearestLoose());
         Item paper = Play.Player.inventory[1];
         Assert.NotNull(paper);
         Walk.Press("Toggle");
@@ -101,15 +101,14 @@ public class PlayerTests
 
         Walk.Press("Toggle");
         Assert.Equal(0, Play.Player.inventorySelection);
-        Item door = DoorOf(Item.ItemIndex.SecurityRoom);
         Play.Level.doorsToUnlockForKey = 1;
         Walk.Approach(door);
         Assert.Equal("[F]: Unlock door", GameManager.userInterfaceData.gameplayText.text);
         Walk.Press("Interact");
         Play.Do("wait 1.5");
-        Assert.False(Play.Level.roomsLocked[Item.ItemIndex.SecurityRoom].locked);
+        Assert.False(Play.Level.roomsLocked[key.itemIndex].locked);
         Assert.Equal(1, Play.Level.doorsUnlocked);
-        Assert.Equal(360f - 85f, door.transform.eulerAngles.z, 1);
+        Assert.Equal(door.negativeRotation ? 360f - 85f : 85f, door.transform.eulerAngles.z, 1);
         Item exitKey = Named("Exit Key");
         Assert.True(exitKey.gameObject.activeInHierarchy);
         Assert.True(Play.Level.roomsLocked[exitKey.inroomIndex].locked);
@@ -143,7 +142,7 @@ public class PlayerTests
         Assert.NotEqual(1f, crazy.transform.localScale.x);
 
         Play.Do("wait 4");
-        Walk.PickUp(Nearest(Item.ItemType.Paper));
+        Walk.PickUp(NearestLoose());
         Item held = Play.Player.inventory[1];
         Walk.Press("Toggle");
         Play.Do("wait 0.2");

@@ -92,6 +92,9 @@ public class RoundTests
     {
         Play.Boot(4);
         Play.StartRound(1);
+        // Upstairs, out of the chaser's sight.
+        Play.Player.transform.position = new Vector3(-30f, Scenes.Height(Scenes.Upstairs), -40f);
+        Play.Do("wait 0.5");
         int stored = Play.Level.positionsStored.Count;
         Walk.To(Play.Player.transform.position + new Vector3(0f, 0f, 30f), 0f);
         Play.Level.timerPositionStore = 0f;
@@ -179,6 +182,109 @@ public class RoundTests
         Play.Level.pathwayToggle = true;
         Host.DrawGizmos();
         Assert.All(Object.FindObjectsByType<PatrolPath>(FindObjectsSortMode.None), p => Assert.False(p.GetComponent<Renderer>().enabled));
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void Placement_sends_a_quarter_of_the_items_behind_locked_doors()
+    {
+        int locked = 0, placed = 0;
+        for (int seed = 1; seed <= 10; seed++)
+        {
+            Play.Boot(seed);
+            Play.StartRound(1);
+            // Keys and apples from the general draw: the office key and the kitchen apple are placed by rule.
+            foreach (Item item in Object.FindObjectsByType<Item>(FindObjectsSortMode.None).Where(i => i.itemtype is Item.ItemType.Key or Item.ItemType.Food
+                && i.inroomIndex != Item.ItemIndex.PrincipleOffice && i.inroomIndex != Item.ItemIndex.Kitchen))
+            {
+                placed++;
+                locked += Play.Level.roomsLocked[item.inroomIndex].locked ? 1 : 0;
+            }
+        }
+        Assert.InRange((float)locked / placed, 0.1f, 0.32f);
+    }
+
+    [Fact]
+    public void Surplus_spots_are_dropped_from_anywhere_in_their_group_and_nowhere_else()
+    {
+        Play.Boot(1);
+        System.Reflection.MethodInfo randomize = typeof(SceneData).GetMethod("RandomizeLocationsForItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        System.Collections.Generic.HashSet<string> dropped = new System.Collections.Generic.HashSet<string>();
+        for (int seed = 1; seed <= 40; seed++)
+        {
+            Host.Seed(seed);
+            GameObject level = new GameObject("Level");
+            level.SetActive(false);
+            SceneData data = level.AddComponent<SceneData>();
+            // Three shared groups at their cap of 8, then one with a spot too many.
+            data.itemLocations = Enumerable.Range(0, 4).Select(g =>
+            {
+                Transform group = new GameObject("Group " + g).transform;
+                for (int i = 0; i < (g == 3 ? 9 : 8); i++)
+                {
+                    GameObject spot = new GameObject(g + "/" + i);
+                    spot.transform.SetParent(group);
+                    spot.transform.position = new Vector3(g * 10f, 0.3f, i * 2f);
+                }
+                return new SceneData.ItemFloorsSorted { transform = group, itemIndex = Item.ItemIndex.Null };
+            }).ToArray();
+            Transform items = new GameObject("Items").transform;
+            for (int i = 0; i < 4; i++)
+            {
+                new GameObject("Child " + i).transform.SetParent(items);
+            }
+            Item exitKey = Play.Loose<Item>("Exit Key");
+            exitKey.transform.SetParent(items.GetChild(1));
+            Item officeKey = Play.Loose<Item>("Office Key");
+            officeKey.itemIndex = Item.ItemIndex.PrincipleOffice;
+            Play.Set(data, "keyExit", exitKey);
+            Play.Get<System.Collections.Generic.List<Item>>(data, "keys").Add(officeKey);
+
+            randomize.Invoke(data, null);
+            var left = Play.Get<System.Collections.Generic.List<SceneData.ItemFloorsSorted>>(data, "itemLocationsList").Select(l => l.transform.name);
+            var papered = Enumerable.Range(0, items.GetChild(3).childCount).Select(i => items.GetChild(3).GetChild(i).position);
+            string[] gone = data.itemLocations.SelectMany(g => Enumerable.Range(0, g.transform.childCount).Select(i => g.transform.GetChild(i)))
+                .Where(spot => !left.Contains(spot.name) && !papered.Contains(spot.position)).Select(spot => spot.name).ToArray();
+            Assert.StartsWith("3/", Assert.Single(gone));
+            dropped.Add(gone[0]);
+        }
+        Assert.Contains("3/0", dropped);
+        Assert.Contains("3/8", dropped);
+    }
+
+    [Fact]
+    public void Named_students_can_start_their_search_at_the_fourth_character()
+    {
+        string folder = Play.Saved(("predator_3_cleared_amount", 1), ("predator_4_cleared_amount", 1));
+        Play.StartRoundWhere(() => Play.Level.preys.First(p => !p.player && p.personName != Person.PersonName.Person).personName == Person.PersonName.Ligeska, saveFolder: folder);
+        Assert.Contains(Play.Level.preys, p => p.personName == Person.PersonName.Satie);
+    }
+
+    [Fact]
+    public void PositionStoreFurthest_gives_one_of_the_two_farthest_stored_positions()
+    {
+        Play.Boot(2);
+        Play.StartRound(1);
+        Vector3 from = Play.Level.predators.Single().transform.position;
+        Vector3 second = from + new Vector3(10f, 0f, 0f), farthest = from + new Vector3(0f, 0f, 30f), near = from + new Vector3(-5f, 0f, 0f);
+        Play.Level.positionsStored.Clear();
+        Play.Level.positionsStored.AddRange(new[] { second, farthest, near });
+        Vector3[] picks = Enumerable.Range(0, 40).Select(_ => Play.Level.PositionStoreFurthest(Play.Level.predators.Single())).ToArray();
+        Assert.Equal(new[] { second, farthest }.OrderBy(p => p.z), picks.Distinct().OrderBy(p => p.z));
+    }
+
+    [Fact]
+    public void A_student_in_the_exit_does_not_keep_the_player_beside_it_from_escaping()
+    {
+        Play.Boot(3);
+        Play.StartRound(1);
+        Play.Level.roomsLocked[Item.ItemIndex.Entrance].locked = false;
+        Person student = Play.Level.preys.First(p => !p.player);
+        Vector3 exit = Play.Level.finish[0].position;
+        student.transform.position = new Vector3(exit.x, 0f, exit.z);
+        Play.Player.transform.position = new Vector3(exit.x + 1.5f, 0f, exit.z);
+        Play.Do("wait 0.05");
+        Assert.Equal("You Have Escaped", GameManager.userInterfaceData.displayScreenText.text);
         Play.NoErrors();
     }
 }
