@@ -28,7 +28,7 @@ public static class Program
         }
         Scenes.Boot(args.Contains("--demo"), args.Contains("--touch"));
         Console.WriteLine(Commands.Show());
-        int errorsShown = 0;
+        int errorsShown = 0, messagesShown = 0;
         string line;
         while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
         {
@@ -36,6 +36,10 @@ public static class Program
             for (; errorsShown < Host.Errors.Count; errorsShown++)
             {
                 Console.Error.WriteLine(Host.Errors[errorsShown]);
+            }
+            for (; messagesShown < Host.Messages.Count; messagesShown++)
+            {
+                Console.Error.WriteLine(Host.Messages[messagesShown]);
             }
             if (output == null)
             {

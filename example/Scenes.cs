@@ -65,9 +65,9 @@ public static class Scenes
         return label;
     }
 
-    private static Image Image(Transform parent, string name, bool active = true)
+    private static Image Image(Transform parent, string name)
     {
-        return Add<Image>(Node(name, parent, default, active));
+        return Add<Image>(Node(name, parent));
     }
 
     private static Transform Button(Transform parent, string name, string label = null)

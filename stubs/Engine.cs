@@ -342,6 +342,7 @@ namespace UnityEngine
             {
                 CopyFields(original, copy, twins);
             }
+            structureVersion++;
             return twins;
         }
 

@@ -29,6 +29,7 @@ namespace StandIn
         {
             GameObject prefab = new GameObject(name);
             prefab.asset = true;
+            Engine.structureVersion++;
             return prefab;
         }
 
