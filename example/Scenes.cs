@@ -142,39 +142,40 @@ public static class Scenes
     private static GameObject Food()
     {
         GameObject food = Host.Prefab("Apple");
-        food.tag = "Item";
-        food.layer = 7;
         Add<SkinnedMeshRenderer>(food).sharedMesh = Host.Mesh("apple", "Digested");
-        Add<Rigidbody>(food).mass = 0.2f;
         Add<SphereCollider>(food).radius = 0.05f;
-        Add<AudioSource>(food);
-        Item item = Add<Item>(food);
-        item.itemtype = Item.ItemType.Food;
-        item.capacity = 2;
-        item.loudness = 16f;
-        item.image = new[] { Host.Sprite("apple"), Host.Sprite("green apple"), Host.Sprite("crazy apple"), Host.Sprite("small apple") };
-        item.audio.impacts = Clips("apple thud", 2, 0.3f);
-        Add<ItemSounds>(food);
+        Pickable(food, Item.ItemType.Food, 2, 0.2f, 16f, "apple thud",
+            Host.Sprite("apple"), Host.Sprite("green apple"), Host.Sprite("crazy apple"), Host.Sprite("small apple"));
         return food;
     }
 
     private static GameObject Paper()
     {
         GameObject paper = Host.Prefab("Crumbled Paper");
-        paper.tag = "Item";
-        paper.layer = 7;
         Add<MeshRenderer>(paper);
-        Add<Rigidbody>(paper).mass = 0.05f;
         Add<SphereCollider>(paper).radius = 0.04f;
-        Add<AudioSource>(paper);
-        Item item = Add<Item>(paper);
-        item.itemtype = Item.ItemType.Paper;
-        item.capacity = 1;
-        item.loudness = 8f;
-        item.image = new[] { Host.Sprite("paper") };
-        item.audio.impacts = Clips("paper rustle", 1, 0.2f);
-        Add<ItemSounds>(paper);
+        Pickable(paper, Item.ItemType.Paper, 1, 0.05f, 8f, "paper rustle", Host.Sprite("paper"));
         return paper;
+    }
+
+    /// <summary>
+    /// Makes an object with its renderer and collider an item that can be picked up: tagged Item on
+    /// layer 7, with a body, a sound source and its impact sounds.
+    /// </summary>
+    private static Item Pickable(GameObject gameObject, Item.ItemType type, int capacity, float mass, float loudness, string impact, params Sprite[] images)
+    {
+        gameObject.tag = "Item";
+        gameObject.layer = 7;
+        Add<Rigidbody>(gameObject).mass = mass;
+        Add<AudioSource>(gameObject);
+        Item item = Add<Item>(gameObject);
+        item.itemtype = type;
+        item.capacity = capacity;
+        item.loudness = loudness;
+        item.image = images;
+        item.audio.impacts = Clips(impact, 2, 0.3f);
+        Add<ItemSounds>(gameObject);
+        return item;
     }
 
     /// <summary>
@@ -595,23 +596,13 @@ public static class Scenes
         return item;
     }
 
-    /// <summary>An item that can be picked up, with a box collider, a body and an impact sound.</summary>
+    /// <summary>An item in the level with a box collider, just above its place.</summary>
     private static Item Loose(Transform parent, string name, Vector3 position, Item.ItemType type, int capacity, Vector3 size, string impact)
     {
         GameObject loose = Node(name, parent, position + Vector3.up * 0.3f);
-        loose.tag = "Item";
-        loose.layer = 7;
         Add<MeshRenderer>(loose);
         Box(loose, Vector3.zero, size);
-        Add<Rigidbody>(loose).mass = capacity * 0.1f;
-        Add<AudioSource>(loose);
-        Item item = Add<Item>(loose);
-        item.itemtype = type;
-        item.capacity = capacity;
-        item.image = new[] { Host.Sprite(type.ToString().ToLowerInvariant()) };
-        item.audio.impacts = Clips(impact, 2, 0.3f);
-        Add<ItemSounds>(loose);
-        return item;
+        return Pickable(loose, type, capacity, capacity * 0.1f, 32f, impact, Host.Sprite(type.ToString().ToLowerInvariant()));
     }
 
     /// <summary>Item spots in two rows, a step apart, just above the floor.</summary>

@@ -66,6 +66,13 @@ namespace UnityEngine
             this.cachedStamp = -1;
         }
 
+        /// <summary>Sets a shape value and lets the bounds be made again.</summary>
+        internal void Reshape<T>(ref T field, T value)
+        {
+            field = value;
+            this.Reshaped();
+        }
+
         internal virtual Bounds ShapeBounds()
         {
             return this.BoxBounds(Vector3.zero, Vector3.one);
@@ -142,21 +149,13 @@ namespace UnityEngine
         public float radius
         {
             get { return this.radiusField; }
-            set
-            {
-                this.radiusField = value;
-                this.Reshaped();
-            }
+            set { this.Reshape(ref this.radiusField, value); }
         }
 
         public Vector3 center
         {
             get { return this.centerField; }
-            set
-            {
-                this.centerField = value;
-                this.Reshaped();
-            }
+            set { this.Reshape(ref this.centerField, value); }
         }
 
         internal override Bounds ShapeBounds()
@@ -176,31 +175,19 @@ namespace UnityEngine
         public float radius
         {
             get { return this.radiusField; }
-            set
-            {
-                this.radiusField = value;
-                this.Reshaped();
-            }
+            set { this.Reshape(ref this.radiusField, value); }
         }
 
         public float height
         {
             get { return this.heightField; }
-            set
-            {
-                this.heightField = value;
-                this.Reshaped();
-            }
+            set { this.Reshape(ref this.heightField, value); }
         }
 
         public Vector3 center
         {
             get { return this.centerField; }
-            set
-            {
-                this.centerField = value;
-                this.Reshaped();
-            }
+            set { this.Reshape(ref this.centerField, value); }
         }
 
         internal override Bounds ShapeBounds()
