@@ -353,10 +353,10 @@ public static class Scenes
         Transform stomach = Button(normal, "Stomach Slot");
         Image(stomach, "Fill");
         Text(Node("Hunger", stomach).transform, "Text");
-        Transform trapped = Node("Trapped", game).transform;
+        Transform trapped = Node("Trapped", game, default, false).transform;
         Image(trapped, "Stomach");
         Text(trapped, "Text", "Swallowed!");
-        Text(Node("Dead", game).transform, "Text", "You have been digested.");
+        Text(Node("Dead", game, default, false).transform, "Text", "You have been digested.");
         Text(game, "Gameplay Text");
         Transform touchControls = Node("Touch Controls", game, default, false).transform;
         Add<Joystick>(Node("Move Stick", touchControls));
@@ -459,8 +459,16 @@ public static class Scenes
     /// <summary>Storeys lie 4.5 units apart, so people on neighbouring floors are more than 4 units apart.</summary>
     public static float Height(int floor)
     {
-        return floor * 4.5f;
+        return Math.Sign(floor) * 4.5f;
     }
+
+    /// <summary>
+    /// The flights of stairs at the south end of the hall, by the entrance, each by the ends of its
+    /// middle line: from a landing between them, one climbs eastward to the upstairs floor and one
+    /// goes down westward to the basement.
+    /// </summary>
+    public static readonly (Vector3 lower, Vector3 upper) FlightUp = (new Vector3(2.5f, Height(Ground), -50.5f), new Vector3(10.5f, Height(Upstairs), -50.5f)),
+        FlightDown = (new Vector3(-10.5f, Height(Basement), -50.5f), new Vector3(-2.5f, Height(Ground), -50.5f));
 
     public static Vector3 RoomCenter(Item.ItemIndex room)
     {
@@ -482,11 +490,19 @@ public static class Scenes
         Add<AudioListener>(camera);
 
         Transform building = new GameObject("Building").transform;
-        foreach (int floor in new[] { Ground, Upstairs, Basement })
+        Block(building, "Floor " + Basement, new Vector3(-50f, Height(Basement) - 0.5f, -62f), new Vector3(50f, Height(Basement), 62f));
+        foreach ((int floor, (Vector3 lower, Vector3 upper) flight) in new[] { (Ground, FlightDown), (Upstairs, FlightUp) })
         {
-            GameObject slab = Node("Floor " + floor, building, new Vector3(0f, Height(floor) - 0.25f, 0f));
-            Box(slab, Vector3.zero, new Vector3(100f, 0.5f, 124f));
+            // The slab is four boxes around the opening that the flight coming up through it passes.
+            float top = Height(floor), west = Math.Min(flight.lower.x, flight.upper.x) + 0.5f, east = Math.Max(flight.lower.x, flight.upper.x) - 0.5f;
+            float south = flight.lower.z - 1.5f, north = flight.lower.z + 1.5f;
+            Block(building, "Floor " + floor, new Vector3(-50f, top - 0.5f, -62f), new Vector3(west, top, 62f));
+            Block(building, "Floor " + floor, new Vector3(east, top - 0.5f, -62f), new Vector3(50f, top, 62f));
+            Block(building, "Floor " + floor, new Vector3(west, top - 0.5f, -62f), new Vector3(east, top, south));
+            Block(building, "Floor " + floor, new Vector3(west, top - 0.5f, north), new Vector3(east, top, 62f));
+            Stairs(building, flight.lower, flight.upper);
         }
+        Host.Flights(FlightUp, FlightDown);
 
         Transform items = new GameObject("Items").transform;
         Transform doors = Node("Doors", items).transform, keys = Node("Keys", items).transform, food = Node("Food", items).transform;
@@ -570,6 +586,23 @@ public static class Scenes
             }
         }
         sceneData.itemLocations = groups;
+    }
+
+    /// <summary>A box collider on layer 0 between two corners, as floors and steps are.</summary>
+    private static void Block(Transform parent, string name, Vector3 min, Vector3 max)
+    {
+        Box(Node(name, parent, (min + max) * 0.5f), Vector3.zero, max - min);
+    }
+
+    /// <summary>A flight of 14 solid steps, 0.3 high, 0.5 deep and 3 wide, along x between its two ends.</summary>
+    private static void Stairs(Transform parent, Vector3 lower, Vector3 upper)
+    {
+        float direction = Math.Sign(upper.x - lower.x);
+        for (int step = 1; step <= 14; step++)
+        {
+            float near = lower.x + direction * step * 0.5f, far = near + direction * 0.5f;
+            Block(parent, "Step " + step, new Vector3(Math.Min(near, far), lower.y, lower.z - 1.5f), new Vector3(Math.Max(near, far), lower.y + step * 0.3f, lower.z + 1.5f));
+        }
     }
 
     /// <summary>A door leaf, hinged at its origin and one unit wide; it swings around the vertical.</summary>

@@ -109,6 +109,12 @@ namespace StandIn
             return new Mesh { name = name, shapes = shapes };
         }
 
+        /// <summary>Names the level's flights of stairs, each by the ends of its middle line, for the navigation agents.</summary>
+        public static void Flights(params (Vector3 lower, Vector3 upper)[] flights)
+        {
+            UnityEngine.AI.NavMeshAgent.flights = flights;
+        }
+
         public static void Box(BoxCollider box, Vector3 center, Vector3 size)
         {
             box.center = center;

@@ -1,7 +1,7 @@
 // Stand-in for the game engine's physics (UnityEngine.Physics, colliders, Rigidbody): plain ray,
 // sphere and overlap tests over the colliders' world bounds (overlaps give the nearest first), and
-// bodies that move by their velocity, fall, land on what is below them and report OnCollisionEnter.
-// No other contact solving.
+// bodies that move by their velocity, fall, land on what is below them, step up onto what is no more
+// than a stair step above their feet and report OnCollisionEnter. No other contact solving.
 using System;
 using System.Collections.Generic;
 
@@ -200,6 +200,9 @@ namespace UnityEngine
     {
         public static Vector3 gravity { get { return new Vector3(0f, -9.81f, 0f); } }
 
+        /// <summary>How far above its feet a moving body or agent still gets onto a collider, as over a stair edge.</summary>
+        internal const float StepHeight = 0.35f;
+
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
             return Cast(origin, 0f, direction, out _, maxDistance, layerMask);
@@ -359,7 +362,9 @@ namespace UnityEngine
 
         /// <summary>
         /// Moves every awake, non-kinematic body by its velocity; a body coming down onto a
-        /// collider stops on its top and, once per landing, tells its behaviours.
+        /// collider, or onto one whose top is at most a step above its feet, stops on its top and,
+        /// once per landing, tells its behaviours. So a body also keeps to what it rests on when its
+        /// own collider grows or shrinks a little.
         /// </summary>
         internal static void StepAll()
         {
@@ -389,7 +394,7 @@ namespace UnityEngine
                         }
                         Bounds below = other.WorldBounds();
                         bool under = below.min.x <= bounds.max.x && below.max.x >= bounds.min.x && below.min.z <= bounds.max.z && below.max.z >= bounds.min.z;
-                        if (under && below.max.y <= bottom - move.y + 1E-04f && below.max.y >= bottom && below.max.y > top)
+                        if (under && below.max.y <= bottom + Math.Max(-move.y, Physics.StepHeight) && below.max.y >= bottom && below.max.y > top)
                         {
                             top = below.max.y;
                             ground = other;

@@ -81,16 +81,19 @@ public class HuntTests
         Assert.All(Steps("axis MoveZ 1"), s => Assert.Equal((0.0005f, 4f), (s.Volume, s.MaxDistance)));
         Walk.Press("Crouch");
 
-        Play.Player.transform.position = new Vector3(30f, Scenes.Height(Scenes.Upstairs), 50f);
-        Until(() => Play.Get<float>(Chaser, "alertResistTimer") <= 0f, 90f);
-        Vector3 behind = Chaser.transform.position - Chaser.transform.forward * 10f;
-        Play.Player.transform.position = behind;
+        // Upstairs out of the way, and back down before the chaser stops resisting alerts.
+        Walk.Upstairs();
+        Until(() => Play.Get<float>(Chaser, "alertResistTimer") <= 8f, 90f);
+        Walk.Downstairs();
+        Until(() => Play.Get<float>(Chaser, "alertResistTimer") <= 0f, 8f);
+        Vector3 beside = Chaser.transform.position + Chaser.transform.right * 6f;
+        Play.Player.transform.position = beside;
         Play.Player.transform.rotation = Chaser.transform.rotation;
         Play.Do("axis MoveZ -1", "wait 0.7", "axis MoveZ 0");
         Assert.Equal(Person.State.Patrol, Chaser.state);
         Assert.Equal(Play.Player, Chaser.personData.person);
         Vector3 target = Chaser.GetComponent<NavMeshAgent>().destination;
-        Assert.True((target - behind).magnitude < 2f);
+        Assert.True((target - beside).magnitude < 2f);
         float away = (Chaser.transform.position - target).magnitude;
         Play.Do("wait 1");
         Assert.True((Chaser.transform.position - target).magnitude < away - 1f);
@@ -121,7 +124,8 @@ public class HuntTests
         Play.Do("wait 1.5");
         Assert.Equal(hidden, Play.Get<Vector3>(chaser, "positionTargetLast"));
         Assert.Equal(hidden.x, chaser.GetComponent<NavMeshAgent>().destination.x, 1);
-        Play.Player.transform.position = new Vector3(30f, Scenes.Height(Scenes.Upstairs), 50f);
+        // Gone behind the flight up at the south end, where its steps hide the player from the hall.
+        Play.Player.transform.position = Scenes.FlightUp.lower + new Vector3(6f, 0f, -3.5f);
         Until(() => chaser.personData.person == null, 20f);
         Assert.True((chaser.transform.position - hidden).magnitude < 1f);
         Assert.Equal(Vector3.zero, Play.Get<Vector3>(chaser, "positionTargetLast"));
@@ -136,6 +140,15 @@ public class HuntTests
         Assert.InRange(Mathf.Abs(goal.z - area.z), 0f, route[0].transform.localScale.y / 2f + 0.01f);
         Person wanderer = Play.Level.preys.First(p => !p.player && p.state == Person.State.Patrol);
         Assert.Contains(wanderer.GetComponent<NavMeshAgent>().destination, Play.Level.positionsStored);
+
+        // Seen upstairs from the foot of the flight, the player is followed up it and caught there.
+        Play.NoErrors();
+        Play.Boot(3);
+        Play.StartRound(1);
+        Walk.Upstairs();
+        Chaser.transform.SetPositionAndRotation(Scenes.FlightUp.lower, Quaternion.Euler(0f, 90f, 0f));
+        Until(() => Play.Player.state == Person.State.Trapped, 15f, 0.25f);
+        Assert.Equal(Scenes.Height(Scenes.Upstairs), Chaser.transform.position.y, 2);
         Play.NoErrors();
     }
 
@@ -365,7 +378,7 @@ public class HuntTests
         Assert.Equal(1f, player.GetComponent<Animator>().GetFloat(Animator.StringToHash("BellyAction")));
         Play.Do("axis Interact 0");
 
-        player.transform.position = new Vector3(30f, Scenes.Height(Scenes.Upstairs), 50f);
+        Walk.Upstairs();
         Until(() => belly.process == -1f, 150f);
         Assert.True(belly.energyGain > 0f);
         Assert.Equal(Item.ItemType.Null, apple.itemtype);

@@ -162,6 +162,20 @@ internal static class Walk
         }
     }
 
+    /// <summary>Walks to the foot of the flight up, up it and a few steps on over the upstairs floor.</summary>
+    public static void Upstairs()
+    {
+        To(Scenes.FlightUp.lower, 0f);
+        To(Scenes.FlightUp.upper + Vector3.right * 3f, 0f);
+    }
+
+    /// <summary>Walks from the upstairs floor down the flight to its foot.</summary>
+    public static void Downstairs()
+    {
+        To(Scenes.FlightUp.upper, 0f);
+        To(Scenes.FlightUp.lower, 0f);
+    }
+
     /// <summary>Walks up to an item on the floor, looks down at it and picks it up.</summary>
     public static void PickUp(Item item)
     {

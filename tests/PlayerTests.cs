@@ -142,6 +142,8 @@ public class PlayerTests
         Assert.NotEqual(1f, crazy.transform.localScale.x);
 
         Play.Do("wait 4");
+        // Its jittering size does not drop it through the floor it lies on.
+        Assert.InRange(crazy.transform.position.y, 0f, 0.1f);
         Walk.PickUp(NearestLoose());
         Item held = Play.Player.inventory[1];
         Walk.Press("Toggle");
@@ -205,10 +207,11 @@ public class PlayerTests
     {
         Play.Boot(3);
         Play.StartRound(1);
-        Play.Player.transform.position = new Vector3(30f, Scenes.Height(Scenes.Upstairs), 50f);
+        Walk.Upstairs();
         Animator animator = Play.Player.GetComponent<Animator>();
         int idleWait = Animator.StringToHash("IdleWait");
-        Play.Do("wait 15.5");
+        // The count runs only while the player stands still.
+        Play.Do("wait " + (Play.Get<float>(Play.Player, "idlePoseTimer") - 0.5f).ToString(System.Globalization.CultureInfo.InvariantCulture));
         Assert.False(animator.GetBool(idleWait));
         Play.Do("wait 0.6");
         Assert.True(animator.GetBool(idleWait));

@@ -24,6 +24,7 @@ public class RoundTests
         Play.Do("click UserInterfaceManager.StartGame 0", "wait 0.3", "click UserInterfaceManager.StartGame 1");
         Assert.True(GameManager.userInterfaceData.displayScreenText.transform.parent.gameObject.activeInHierarchy);
         Assert.Equal("Loading", GameManager.userInterfaceData.displayScreenText.text);
+        Assert.False(GameManager.userInterfaceData.game.transform.GetChild(1).gameObject.activeSelf || GameManager.userInterfaceData.game.transform.GetChild(2).gameObject.activeSelf);
         Play.Do("wait 1");
 
         Assert.False(GameManager.userInterfaceData.displayScreenText.transform.parent.gameObject.activeInHierarchy);
@@ -93,10 +94,9 @@ public class RoundTests
         Play.Boot(4);
         Play.StartRound(1);
         // Upstairs, out of the chaser's sight.
-        Play.Player.transform.position = new Vector3(-30f, Scenes.Height(Scenes.Upstairs), -40f);
-        Play.Do("wait 0.5");
-        int stored = Play.Level.positionsStored.Count;
+        Walk.Upstairs();
         Walk.To(Play.Player.transform.position + new Vector3(0f, 0f, 30f), 0f);
+        int stored = Play.Level.positionsStored.Count;
         Play.Level.timerPositionStore = 0f;
         Play.Do("wait 0.1");
         Assert.Equal(stored + 1, Play.Level.positionsStored.Count);
