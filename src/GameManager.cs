@@ -322,6 +322,12 @@ public class GameManager : MonoBehaviour
                                         clearStudents[index] = 4;
                                         break;
                                 }
+                                // With the male preference the chasers are the counterparts, as
+                                // the spawner picks them, so their progress keys are negated.
+                                if (predatorGenderPreference == 1)
+                                {
+                                    clearStudents[index] *= -1;
+                                }
                             }
                             for (int index = 0; index < clearStudents.Length; index++)
                             {

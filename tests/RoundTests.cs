@@ -168,6 +168,23 @@ public class RoundTests
     }
 
     [Fact]
+    public void Random_male_predators_credit_their_own_progress_and_the_male_random_clear()
+    {
+        Play.Boot(3, saveFolder: Play.Saved(("predator_gender_preference", 1),
+            ("predator_-1_cleared_amount", 1), ("predator_-2_cleared_amount", 1), ("predator_-3_cleared_amount", 1), ("predator_-4_cleared_amount", 1)));
+        Play.Do("click UserInterfaceManager.StartGame 0", "click UserInterfaceManager.ModelSelect 88", "wait 0.3", "click UserInterfaceManager.StartGame 1", "wait 1.5");
+        Assert.All(Play.Level.predators, p => Assert.EndsWith("(M)(Clone)", p.name));
+        int[] kinds = Play.Level.predators.Select(p => 1 - (int)p.personName).ToArray();
+        Play.Manager.start = true;
+        Play.Manager.GameStatus(0, true);
+        Play.Do("wait 4.5");
+        Assert.All(Enumerable.Range(-4, 4), kind => Assert.Equal(kinds.Contains(kind) ? 2 : 1, Play.Manager.gameProgress[kind].cleared));
+        Assert.All(Enumerable.Range(1, 4), kind => Assert.Equal(0, Play.Manager.gameProgress[kind].cleared));
+        Assert.True(Play.Manager.random2Cleared_M && !Play.Manager.random2Cleared_F);
+        Play.NoErrors();
+    }
+
+    [Fact]
     public void Gizmo_pass_draws_the_item_spots_and_toggles_the_patrol_path_renderers()
     {
         Play.Boot(7);
