@@ -285,30 +285,34 @@ public static class Scenes
         return root;
     }
 
-    /// <summary>Each eater's build, as its prefab would hold it.</summary>
+    /// <summary>
+    /// Each eater's build, as its prefab would hold it. A belly holds one or two people; as the
+    /// chaser it holds twice that.
+    /// </summary>
     private static void Kind(Person person, int kind)
     {
         Person.Body body = person.body;
+        body.predatorData.capacityBellyMultiplier = 2f;
         switch (kind)
         {
             case 1:
                 person.summary = "Bella never skips a meal, and never lets a chase go cold.";
                 body.capacity = 150;
-                body.belly.capacity = 3;
+                body.belly.capacity = 150;
                 body.belly.strength = 0.2f;
                 body.sightLingerMultiplier = 1.2f;
                 break;
             case 2:
                 person.summary = "Tulpy is small and quiet, and holds only one at a time.";
                 body.capacity = 100;
-                body.belly.capacity = 2;
+                body.belly.capacity = 110;
                 body.moveSoundMultiplier = 0.6f;
                 body.predatorData.speedAdd = 0.2f;
                 break;
             case 3:
                 person.summary = "Satie is big, slow and loud, and hard to get out of.";
                 body.capacity = 190;
-                body.belly.capacity = 4;
+                body.belly.capacity = 200;
                 body.belly.strength = 0.1f;
                 body.moveSoundMultiplier = 1.4f;
                 person.speed.@base = 2.6f;
@@ -316,7 +320,7 @@ public static class Scenes
             case 4:
                 person.summary = "Ligeska has friends everywhere who point you out.";
                 body.capacity = 140;
-                body.belly.capacity = 3;
+                body.belly.capacity = 150;
                 body.belly.strength = 0.5f;
                 body.sightLingerMultiplier = 0.6f;
                 body.predatorData.description = "Influences other students.";

@@ -25,10 +25,11 @@ public class HuntTests
         }
     }
 
-    private static void Before(Person person, float distance)
+    /// <summary>Puts the player, or another, this far in front of a person.</summary>
+    private static void Before(Person person, float distance, Person other = null)
     {
         Vector3 ahead = new Vector3(person.body.headTransform.forward.x, 0f, person.body.headTransform.forward.z).normalized;
-        Play.Player.transform.position = person.transform.position + ahead * distance;
+        (other ?? Play.Player).transform.position = person.transform.position + ahead * distance;
     }
 
     /// <summary>Starts a round and steps in front of the chaser until it has swallowed the player.</summary>
@@ -149,6 +150,18 @@ public class HuntTests
         Chaser.transform.SetPositionAndRotation(Scenes.FlightUp.lower, Quaternion.Euler(0f, 90f, 0f));
         Until(() => Play.Player.state == Person.State.Trapped, 15f, 0.25f);
         Assert.Equal(Scenes.Height(Scenes.Upstairs), Chaser.transform.position.y, 2);
+
+        // A hungry named student sees a plain student before her, chases and swallows that one.
+        Play.NoErrors();
+        Play.Boot(3, saveFolder: Play.Saved(("predator_2_cleared_amount", 1), ("predator_3_cleared_amount", 1), ("predator_4_cleared_amount", 1)));
+        Play.StartRound(1);
+        Person eater = Play.Level.preys.First(p => p.personName != Person.PersonName.Person);
+        Person meal = Play.Level.preys.First(p => !p.player && p.personName == Person.PersonName.Person);
+        eater.body.belly.hungerTimer = 0.01f;
+        Play.Do("wait 0.1");
+        Before(eater, 4f, meal);
+        Until(() => eater.body.belly.contains.Contains(meal.gameObject), 15f, 0.5f);
+        Assert.Equal(Person.State.Trapped, meal.state);
         Play.NoErrors();
     }
 
