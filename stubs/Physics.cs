@@ -362,7 +362,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Moves every awake, non-kinematic body by its velocity; a body coming down onto a
-        /// collider, or onto one whose top is at most a step above its feet, stops on its top and,
+        /// collider, or onto a fixed one whose top is at most a step above its feet, stops on its top and,
         /// once per landing, tells its behaviours. So a body also keeps to what it rests on when its
         /// own collider grows or shrinks a little.
         /// </summary>
@@ -394,7 +394,8 @@ namespace UnityEngine
                         }
                         Bounds below = other.WorldBounds();
                         bool under = below.min.x <= bounds.max.x && below.max.x >= bounds.min.x && below.min.z <= bounds.max.z && below.max.z >= bounds.min.z;
-                        if (under && below.max.y <= bottom + Math.Max(-move.y, Physics.StepHeight) && below.max.y >= bottom && below.max.y > top)
+                        float reach = other.AttachedBody is null ? Math.Max(-move.y, Physics.StepHeight) : -move.y + 1E-04f;
+                        if (under && below.max.y <= bottom + reach && below.max.y >= bottom && below.max.y > top)
                         {
                             top = below.max.y;
                             ground = other;

@@ -389,7 +389,8 @@ public class HuntTests
         Play.Do("wait 2.5", "axis Interact 1", "wait 0.5");
         Assert.Equal("[F]: Rub belly", GameManager.userInterfaceData.gameplayText.text);
         Assert.Equal(1f, player.GetComponent<Animator>().GetFloat(Animator.StringToHash("BellyAction")));
-        Play.Do("axis Interact 0");
+        // Letting go of the rub stops the player for one frame, which also drops that frame's turn.
+        Play.Do("axis Interact 0", "wait 0.05");
 
         Walk.Upstairs();
         Until(() => belly.process == -1f, 150f);

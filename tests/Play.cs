@@ -167,6 +167,7 @@ internal static class Walk
     {
         To(Scenes.FlightUp.lower, 0f);
         To(Scenes.FlightUp.upper + Vector3.right * 3f, 0f);
+        Assert.Equal(Scenes.FlightUp.upper.y, Play.Player.transform.position.y, 2);
     }
 
     /// <summary>Walks from the upstairs floor down the flight to its foot.</summary>

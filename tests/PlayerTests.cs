@@ -158,6 +158,21 @@ public class PlayerTests
     }
 
     [Fact]
+    public void An_item_on_the_floor_is_no_step_the_player_walks_over_it_at_floor_height_and_picks_it_up()
+    {
+        Play.Boot(37);
+        Play.StartRound(1);
+        Item key = Named("Classroom4 Key");
+        Assert.InRange(key.transform.position.y, 0f, 0.1f);
+        Walk.To(key.transform.position, 0f);
+        Assert.Equal(0f, Play.Player.transform.position.y, 3);
+        Walk.LookDown(45f);
+        Walk.Press("Interact");
+        Assert.Equal(key, Play.Player.inventory[0]);
+        Play.NoErrors();
+    }
+
+    [Fact]
     public void Touch_sticks_move_and_look_and_the_buttons_act_once_per_press_and_light_up()
     {
         Play.Boot(3, touch: true);
