@@ -1,7 +1,7 @@
 // Stand-in for the game engine's physics (UnityEngine.Physics, colliders, Rigidbody): plain ray,
 // sphere and overlap tests over the colliders' world bounds (overlaps give the nearest first), and
-// bodies that move by their velocity, fall, land on what is below them, step up onto what is no more
-// than a stair step above their feet and report OnCollisionEnter. No other contact solving.
+// bodies that move by their velocity, fall, land on what is below them, step up onto a fixed collider
+// no more than a stair step above their feet and report OnCollisionEnter. No other contact solving.
 using System;
 using System.Collections.Generic;
 
@@ -200,7 +200,7 @@ namespace UnityEngine
     {
         public static Vector3 gravity { get { return new Vector3(0f, -9.81f, 0f); } }
 
-        /// <summary>How far above its feet a moving body or agent still gets onto a collider, as over a stair edge.</summary>
+        /// <summary>How far above its feet a moving body or agent still gets onto a fixed collider, as over a stair edge.</summary>
         internal const float StepHeight = 0.35f;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
@@ -362,8 +362,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Moves every awake, non-kinematic body by its velocity; a body coming down onto a
-        /// collider, or onto a fixed one whose top is at most a step above its feet, stops on its top and,
-        /// once per landing, tells its behaviours. So a body also keeps to what it rests on when its
+        /// collider, or onto a fixed one whose top is at most a step above its feet, stops on its
+        /// top and, once per landing, tells its behaviours. So a body also keeps to what it rests on when its
         /// own collider grows or shrinks a little.
         /// </summary>
         internal static void StepAll()
