@@ -870,6 +870,7 @@ public class GameManager : MonoBehaviour
         predatorStudents = tigerForgeFileSave.GetBool("predator_students", predatorStudents);
         predatorStudentGenderLock = tigerForgeFileSave.GetBool("predator_students_gender_lock", predatorStudentGenderLock);
         playerIndex = tigerForgeFileSave.GetInt("player_select", playerIndex);
+        playerUniform = tigerForgeFileSave.GetInt("player_uniform", playerUniform);
         foreach (KeyValuePair<int, GameProgress> entry in gameProgress)
         {
             string store = "predator_" + entry.Key.ToString();

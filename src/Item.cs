@@ -143,8 +143,9 @@ public class Item : MonoBehaviour
                     name = "Small Apple";
                     gameObject.name = "Apple (Small)";
 
-                    // Integer division runs before rounding, so capacity 5 becomes 2, not 3.
-                    capacity = Mathf.RoundToInt(capacity / 2);
+                    // Half the capacity, rounded; a tie goes to the even number, so 7 becomes 4
+                    // and 5 becomes 2.
+                    capacity = Mathf.RoundToInt(capacity / 2f);
                     // This sets an absolute scale, replacing whatever scale the object had.
                     transform.localScale = new Vector3(0.75f, 0.75f, 0.75f);
                 }

@@ -336,7 +336,7 @@ public class Person : MonoBehaviour
             {
                 get
                 {
-                    return capacityCurrent / capacity;
+                    return (float)capacityCurrent / capacity;
                 }
             }
             public bool CanEat
@@ -865,8 +865,8 @@ public class Person : MonoBehaviour
     {
         if (this.body.belly.transform)
         {
-            this.body.belly.transform.GetComponent<GameObject>().AddComponent(typeof(AudioSource));
-            this.audioSource[3] = this.body.belly.transform.GetComponent<GameObject>().GetComponentAtIndex(4) as AudioSource;
+            this.body.belly.transform.gameObject.AddComponent(typeof(AudioSource));
+            this.audioSource[2] = this.body.belly.transform.GetComponent<AudioSource>();
         }
     }
     #endregion
@@ -2367,7 +2367,7 @@ public class Person : MonoBehaviour
 
                         if (itemToEat == null && hit.transform.CompareTag("Item"))
                         {
-                            itemToEat = collidersAround[i].GetComponent<Item>();
+                            itemToEat = hit.transform.GetComponent<Item>();
                             if (itemToEat.itemtype != Item.ItemType.Food || !itemToEat.interactable || !this.body.belly.HasSpaceForItem(itemToEat))
                             {
                                 itemToEat = null;
@@ -2375,7 +2375,7 @@ public class Person : MonoBehaviour
                         }
                         else if (lookForRunner && prey == null && hit.transform.CompareTag("Prey"))
                         {
-                            prey = collidersAround[i].GetComponent<Person>();
+                            prey = hit.transform.GetComponent<Person>();
                             if (prey.IsActiveInPlay && this.body.belly.HasSpaceForPrey(this, prey))
                             {
                                 this.personData.SetPerson(prey, Person.PersonOther.Relation.Prey);

@@ -177,7 +177,7 @@ public class SceneData : MonoBehaviour {
 
                 if (keyHelpTimer >= 184.0f) {
                     float closestDistance = 800;
-                    int itemShortest = 0;
+                    int itemShortest = -1;
                     for (int i = 0; i < keys.Count; i++) {
                         // A key counts only if it is loose, its door is still locked and the room
                         // it lies in is open.
@@ -196,14 +196,16 @@ public class SceneData : MonoBehaviour {
                             }
                         }
                     }
-                    // If no key qualified, index 0 is still marked.
-                    keyRenderer.transform.position = new Vector3(
-                        keys[itemShortest].transform.position.x,
-                        keys[itemShortest].transform.position.y + keys[itemShortest].sideLongest,
-                        keys[itemShortest].transform.position.z
-                    );
+                    // If no key qualified, the marker is hidden.
+                    if (itemShortest >= 0) {
+                        keyRenderer.transform.position = new Vector3(
+                            keys[itemShortest].transform.position.x,
+                            keys[itemShortest].transform.position.y + keys[itemShortest].sideLongest,
+                            keys[itemShortest].transform.position.z
+                        );
+                    }
 
-                    keyRenderer.SetActive(true);
+                    keyRenderer.SetActive(itemShortest >= 0);
                 } else {
                     if (keyRenderer.activeSelf) {
                         keyRenderer.SetActive(false);
@@ -789,7 +791,7 @@ public class SceneData : MonoBehaviour {
                     counter++;
                     floorSelect++;
                     // After the flip, the remaining tries cycle the floors again with the opposite
-                    // lock rule; six misses leave the candidate list empty.
+                    // lock rule; six misses leave the candidate list empty and the item unplaced.
                     if (counter == 3) { //Creates a chance for a locked key
                         avoidLock = !avoidLock;
                     }
@@ -801,6 +803,9 @@ public class SceneData : MonoBehaviour {
 
             if (counter == 6) {
                 print("ERROR: Couldn't find location");
+                // The item stays hidden, as it was gathered.
+                items.RemoveAt(itemSelect);
+                continue;
             }
 
             letterCandidate = Random.Range(0, itemLocationCandaidate.Count);

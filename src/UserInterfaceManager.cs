@@ -450,6 +450,7 @@ public class UserInterfaceManager : MonoBehaviour
                 // the current gender have at least one win.
                 if (slot == 5 && BasicsNotCleared())
                 {
+                    model.gameObject.SetActive(true);
                     icon.color = Color.black;
                     button.interactable = false;
                 }

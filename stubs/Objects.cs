@@ -227,11 +227,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponentAtIndex(int index)
-        {
-            return this.components[index];
-        }
-
         public bool CompareTag(string tag)
         {
             return this.tag == tag;

@@ -20,9 +20,10 @@ public class MenuTests
     [Fact]
     public void Boot_loads_the_save_keeps_one_manager_saves_on_the_way_back_and_on_Exit_and_Delete_Save_restores_defaults()
     {
-        string folder = Play.Saved(("quality", 0), ("predator_1_cleared_amount", 2));
+        string folder = Play.Saved(("quality", 0), ("predator_1_cleared_amount", 2), ("player_uniform", 1));
         Play.Boot(saveFolder: folder);
         Assert.Equal(0, GameManager.quality);
+        Assert.Equal(1, GameManager.playerUniform);
         Assert.Equal(60, GameManager.sensitivityLook);
         Assert.Equal(2, Play.Manager.gameProgress[1].cleared);
         Assert.True(Settings.GetChild(5).GetComponent<Button>().interactable);
