@@ -865,8 +865,7 @@ public class Person : MonoBehaviour
     {
         if (this.body.belly.transform)
         {
-            this.body.belly.transform.gameObject.AddComponent(typeof(AudioSource));
-            this.audioSource[2] = this.body.belly.transform.GetComponent<AudioSource>();
+            this.audioSource[2] = this.body.belly.transform.gameObject.AddComponent(typeof(AudioSource)) as AudioSource;
         }
     }
     #endregion
