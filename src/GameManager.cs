@@ -493,8 +493,8 @@ public class GameManager : MonoBehaviour
                     Person target = sphere[i].GetComponent<Person>();
                     if (!target.player)
                     {
-                        Vector3 copy = target.HeadPosition - source.MidPosition;
-                        if (Physics.Raycast(source.MidPosition, copy, out RaycastHit hit, distanceDefault, 73))
+                        Vector3 direction = target.HeadPosition - source.MidPosition;
+                        if (Physics.Raycast(source.MidPosition, direction, out RaycastHit hit, distanceDefault, 73))
                         {
                             if (hit.transform.gameObject != target.gameObject)
                             {
@@ -514,7 +514,7 @@ public class GameManager : MonoBehaviour
                             // A target is alerted only if the ray from the source hit something
                             // and the straight-line distance to its head is within the current
                             // radius.
-                            if (copy.magnitude <= distanceDefault)
+                            if (direction.magnitude <= distanceDefault)
                             {
                                 target.Alert(source, audioSource.transform);
                             }
@@ -566,11 +566,11 @@ public class GameManager : MonoBehaviour
         {
             return;
         }
-        int num = 0;
+        int panel = 0;
         switch (person.state)
         {
             case Person.State.Trapped:
-                num = 1;
+                panel = 1;
                 // Being trapped hides the key that shows through walls.
                 if (sceneData.keyRenderer.activeSelf)
                 {
@@ -578,19 +578,19 @@ public class GameManager : MonoBehaviour
                 }
                 break;
             case Person.State.Dead:
-                num = 2;
+                panel = 2;
                 break;
         }
-        // The last child of the game panel is excluded. Only the child at index num stays active:
+        // The last child of the game panel is excluded. Only the child at index panel stays active:
         // 0 is normal, 1 is trapped and 2 is dead.
         for (int index = 0; index < userInterfaceData.game.transform.childCount - 1; index++)
         {
-            bool truth = false;
-            if (index == num)
+            bool active = false;
+            if (index == panel)
             {
-                truth = true;
+                active = true;
             }
-            userInterfaceData.game.transform.GetChild(index).gameObject.SetActive(truth);
+            userInterfaceData.game.transform.GetChild(index).gameObject.SetActive(active);
         }
     }
 
@@ -607,20 +607,20 @@ public class GameManager : MonoBehaviour
             if (index <= 1)
             {
                 string itemName = "";
-                bool truth = false;
+                bool hasItem = false;
                 if (person.inventory[index] != null)
                 {
                     itemName = person.inventory[index].name;
-                    truth = true;
+                    hasItem = true;
                     userInterfaceData.itemUIImage[index].sprite = person.inventory[index].image[person.inventory[index].imageIndex];
                 }
                 userInterfaceData.itemUIText[index].text = itemName;
-                userInterfaceData.itemUIImage[index].enabled = truth;
+                userInterfaceData.itemUIImage[index].enabled = hasItem;
             }
             Color color = Color.white;
             if (person.inventorySelection == index)
             {
-                color = new Color(0.8f, 0.3f, 0.7f);
+                color = colorSelected;
             }
             userInterfaceData.itemUIImageContainer[index].color = color;
         }
@@ -666,14 +666,14 @@ public class GameManager : MonoBehaviour
             userInterfaceData.itemUIImage[2].rectTransform.localScale = new Vector3(userInterfaceData.itemUIImage[2].rectTransform.localScale.x, process, userInterfaceData.itemUIImage[2].rectTransform.localScale.z);
             // Hunger is shown as a percentage of 80, rounded up. For example, a timer of 20 shows
             // 25%, and values at 80 or above show 100%.
-            float tempF = person.body.belly.hungerTimer / 80f;
-            tempF = Mathf.Clamp01(tempF) * 100;
-            tempF = UnityEngine.Mathf.Ceil(tempF);
-            userInterfaceData.itemUIText[2].text = tempF.ToString() + "%";
+            float hunger = person.body.belly.hungerTimer / 80f;
+            hunger = Mathf.Clamp01(hunger) * 100;
+            hunger = Mathf.Ceil(hunger);
+            userInterfaceData.itemUIText[2].text = hunger.ToString() + "%";
         }
     }
 
-    public void InformationTextUpdateUI(Person person, int intTemp, bool disable = false)
+    public void InformationTextUpdateUI(Person person, int prompt, bool disable = false)
     {
         if (person != personUserInterface)
         {
@@ -682,20 +682,20 @@ public class GameManager : MonoBehaviour
         userInterfaceData.gameplayText.gameObject.SetActive(!disable);
         if (disable)
         {
-            intTemp = 0;
+            prompt = 0;
         }
         // textPointer is 1 when a prompt is shown and 0 when it is empty. It sets the touch
         // interact button colour.
         textPointer = 1;
-        if (intTemp == 0)
+        if (prompt == 0)
         {
             userInterfaceData.gameplayText.text = "";
             textPointer = 0;
         }
-        switch (intTemp)
+        switch (prompt)
         {
             case -2:
-                if (!person.personData.person.vibarateActive)
+                if (!person.personData.person.VibrateActive)
                 {
                     userInterfaceData.gameplayText.text = "[F]: Struggle!";
                 }

@@ -193,7 +193,7 @@ public class Person : MonoBehaviour
     public bool IsCrouchActive { get { return this.crouchActive; } }
     public bool IsRunning { get { return this.run.toggle; } }
     public bool HasItem { get { return this.inventory[0] != null || this.inventory[1] != null; } }
-    public bool vibarateActive
+    public bool VibrateActive
     {
         get
         {
@@ -255,7 +255,7 @@ public class Person : MonoBehaviour
     private int[] blendShape_Pleased = new int[2] { -1, -1 };
     private int[] blendShape_Unpleased = new int[2] { -1, -1 };
     private int[] blendShape_Amused = new int[2] { -1, -1 };
-    private int[] blendShape_Suprised = new int[2] { -1, -1 };
+    private int[] blendShape_Surprised = new int[2] { -1, -1 };
     private int[] blendShape_TongueUp = new int[2] { -1, -1 };
     private int[] blendShape_TongueOut = new int[2] { -1, -1 };
     private int[] blendShape_Burp = new int[2] { -1, -1 };
@@ -443,33 +443,33 @@ public class Person : MonoBehaviour
             {
                 if (newFoodCapacity > 0)
                 {
-                    float weight_0 = 0f, weight_2 = 0f;
+                    float weightPrey = 0f, weightItems = 0f;
                     for (int i = 0; i < this.contains.Count; i++)
                     {
                         Item item;
                         Person person;
                         if (this.contains[i].TryGetComponent<Person>(out person))
                         {
-                            weight_0 += person.body.capacity;
+                            weightPrey += person.body.capacity;
                             continue;
                         }
                         else if (this.contains[i].TryGetComponent<Item>(out item))
                         {
-                            weight_2 += item.capacity;
+                            weightItems += item.capacity;
                             continue;
                         }
                     }
-                    weight_0 *= 1f; if (weight_0 > 200f) weight_0 = 200f;
-                    weight_2 *= 0.1f; if (weight_2 > 32f) weight_2 = 32f;
+                    weightPrey *= 1f; if (weightPrey > 200f) weightPrey = 200f;
+                    weightItems *= 0.1f; if (weightItems > 32f) weightItems = 32f;
                     // A previous maximum of 0 is stored as -1 so the ratio below can be detected
                     // as "no previous meal".
                     float f_old = this.digestTimerMax > 0 ? this.digestTimerMax : -1;
-                    this.digestTimerMax = weight_0 + weight_2 + DIGESTION_TIME_MINIMUM;
+                    this.digestTimerMax = weightPrey + weightItems + DIGESTION_TIME_MINIMUM;
                     // Ratio of new to old maximum. Progress made so far is rescaled proportionally
                     // when the meal grows. For example, an old max of 50 and a new max of 100
                     // doubles the remaining digestTimer.
                     f_old = this.digestTimerMax / f_old;
-                    float fillPercentage = Mathf.Clamp((float)newFoodCapacity / (float)this.capacity, 0.2f, 0.4f);
+                    float fillPercentage = Mathf.Clamp((float)newFoodCapacity / this.capacity, 0.2f, 0.4f);
                     // This compares the ratio, not the stored old value. The ratio is only exactly
                     // -1 when the new maximum equals the old magnitude with the sign flipped, so
                     // in practice the rescale runs for both the first and later meals. On a first
@@ -582,8 +582,8 @@ public class Person : MonoBehaviour
             public float GurgleTimeSet()
             {
                 float f_loss = 64f;
-                float f_lossThird = f_loss * 0.8f;
-                return Random.Range(f_loss - f_lossThird, f_loss + f_lossThird);
+                float f_spread = f_loss * 0.8f;
+                return Random.Range(f_loss - f_spread, f_loss + f_spread);
             }
             /// <summary>
             /// The check interval shrinks as the belly fills. The random result is clamped to 8–64
@@ -592,19 +592,19 @@ public class Person : MonoBehaviour
             public float CheckTimeSet()
             {
                 float f_loss = CHECK_TIME - CHECK_TIME * ((float)this.capacityCurrent / this.capacity);
-                float f_3rd = f_loss * 0.8f;
-                f_loss = Random.Range(f_loss - f_3rd, f_loss + f_3rd);
+                float f_spread = f_loss * 0.8f;
+                f_loss = Random.Range(f_loss - f_spread, f_loss + f_spread);
                 return Mathf.Clamp(f_loss, 8f, CHECK_TIME * 2);
             }
             public Component Regurgitate()
             {
                 Component component = null;
-                int decitionRandom = Random.Range(0, 201);
+                int decisionRandom = Random.Range(0, 201);
                 // The base regurgitation chance is fill over twice capacity, as a percentage,
                 // clamped to 16–40. Green food multiplies it by 2.6, and digestion past halfway
                 // takes away 40. The roll is out of 201, so the maximum of 104 is roughly a 52%
                 // chance.
-                this.regurgitateChance = Mathf.RoundToInt((float)this.capacityCurrent / (float)(this.capacity * 2) * 100);
+                this.regurgitateChance = Mathf.RoundToInt((float)this.capacityCurrent / (this.capacity * 2) * 100);
                 this.regurgitateChance = Mathf.Clamp(this.regurgitateChance, 16, 40);
                 if (this.problemGreen)
                 {
@@ -614,7 +614,7 @@ public class Person : MonoBehaviour
                 {
                     this.regurgitateChance -= 40;
                 }
-                if (this.regurgitateChance < decitionRandom)
+                if (this.regurgitateChance < decisionRandom)
                 {
                     return component;
                 }
@@ -622,10 +622,10 @@ public class Person : MonoBehaviour
                 {
                     int preyAmount = 0, foodAmount = 0;
                     List<Person> people = new List<Person>();
-                    List<Item> item = new List<Item>();
+                    List<Item> items = new List<Item>();
                     for (int i = 0; i < this.contains.Count; i++)
                     {
-                        Item items;
+                        Item item;
                         Person person;
                         if (this.contains[i].TryGetComponent<Person>(out person))
                         {
@@ -636,33 +636,33 @@ public class Person : MonoBehaviour
                             }
                             continue;
                         }
-                        else if (this.contains[i].TryGetComponent<Item>(out items))
+                        else if (this.contains[i].TryGetComponent<Item>(out item))
                         {
-                            foodAmount += items.capacity;
+                            foodAmount += item.capacity;
                             // Crazy food (Food with image index 2) still counts toward the weight
                             // used in the food-or-prey choice, but it is never picked to be thrown
                             // up.
-                            if (items.itemtype != Item.ItemType.Food || items.imageIndex != 2)
+                            if (item.itemtype != Item.ItemType.Food || item.imageIndex != 2)
                             {
-                                item.Add(items);
+                                items.Add(item);
                             }
                             continue;
                         }
                     }
                     bool decideFoodOrPrey = false;
-                    if (item.Count > 0 && people.Count > 0)
+                    if (items.Count > 0 && people.Count > 0)
                     {
                         // The chance of bringing up an item rather than a prey is the food weight
                         // over (prey weight + capacity), as a percentage. Green food quadruples
                         // it. For example, food 20, prey 100 and capacity 200 give 6%, or 24% with
                         // green food.
-                        int p = Mathf.RoundToInt((float)foodAmount / (float)(preyAmount + this.capacity) * 100);
+                        int itemChance = Mathf.RoundToInt((float)foodAmount / (preyAmount + this.capacity) * 100);
                         if (this.problemGreen)
                         {
-                            p *= 4;
+                            itemChance *= 4;
                         }
-                        decitionRandom = Random.Range(0, 101);
-                        if (p > decitionRandom)
+                        decisionRandom = Random.Range(0, 101);
+                        if (itemChance > decisionRandom)
                         {
                             decideFoodOrPrey = true;
                         }
@@ -671,7 +671,7 @@ public class Person : MonoBehaviour
                     {
                         decideFoodOrPrey = false;
                     }
-                    else if (item.Count > 0)
+                    else if (items.Count > 0)
                     {
                         decideFoodOrPrey = true;
                     }
@@ -687,7 +687,7 @@ public class Person : MonoBehaviour
                     }
                     else
                     {
-                        return item[Random.Range(0, item.Count)];
+                        return items[Random.Range(0, items.Count)];
                     }
                 }
             }
@@ -1019,16 +1019,16 @@ public class Person : MonoBehaviour
                 this.meshRenderer[1] = this.body.uniform[this.body.uniformIndex].GetComponent<SkinnedMeshRenderer>();
                 for (int i = 0; i < this.body.uniform.Length; i++)
                 {
-                    bool b = i == this.body.uniformIndex;
-                    this.body.uniform[i].gameObject.SetActive(b);
+                    bool active = i == this.body.uniformIndex;
+                    this.body.uniform[i].gameObject.SetActive(active);
                 }
-                int squeezed_A = -1;
+                int thighsSqueezed = -1;
                 if (this.body.uniformIndex == 0)
                 {
-                    squeezed_A = this.meshRenderer[0].sharedMesh.GetBlendShapeIndex("Thighs_Squeezed");
-                    if (squeezed_A != -1)
+                    thighsSqueezed = this.meshRenderer[0].sharedMesh.GetBlendShapeIndex("Thighs_Squeezed");
+                    if (thighsSqueezed != -1)
                         this.meshRenderer[0].SetBlendShapeWeight(
-                        squeezed_A, 100
+                        thighsSqueezed, 100
                         );
                 }
             }
@@ -1051,7 +1051,7 @@ public class Person : MonoBehaviour
                 // The bone left after digestion takes 16% of the body's capacity, so 100 becomes
                 // 16. It is scaled by capacity / 100, clamped to 0.4–2.
                 this.body.bone.capacity = Mathf.RoundToInt(this.body.capacity * 0.16f);
-                float sizeBone = ((float)this.body.capacity / 100f);
+                float sizeBone = (this.body.capacity / 100f);
                 sizeBone = Mathf.Clamp(sizeBone, 0.4f, 2f);
                 this.body.bone.transform.localScale = new Vector3(sizeBone, sizeBone, sizeBone);
             }
@@ -1147,7 +1147,7 @@ public class Person : MonoBehaviour
             {
                 // When trapped, the camera orbit yaw is limited to ±45°.
                 this.inputRotate.x = Mathf.Clamp(this.inputRotate.x, -45f, 45f);
-                bool b = true;
+                bool disable = true;
                 if (this.struggleTimer > 0)
                 {
                     this.struggleTimer -= Time.deltaTime;
@@ -1158,22 +1158,20 @@ public class Person : MonoBehaviour
                     // of -1 lets the predator pick a random direction.
                     if (this.interact.held || this.inputMove != Vector2.zero)
                     {
-                        int dir = -1;
                         this.struggleTimer = 0.6f;
-                        this.personData.person.StruggleCoroutine(this, dir);
+                        this.personData.person.StruggleCoroutine(this, -1);
                     }
-                    else if (!this.controlsDisable && !this.personData.person.body.belly.Action && !this.personData.person.vibarateActive)
+                    else if (!this.controlsDisable && !this.personData.person.body.belly.Action && !this.personData.person.VibrateActive)
                     {
-                        b = false;
+                        disable = false;
                     }
                 }
-                GameManager.instance.InformationTextUpdateUI(this, -2, b);
+                GameManager.instance.InformationTextUpdateUI(this, -2, disable);
                 GameManager.instance.StomachUpdateUI(this, true);
-                float f = this.personData.person.body.belly.process;
-                float cutoffValue = 0f;
+                float process = this.personData.person.body.belly.process;
                 // Listener low-pass falls with digestion: 15000 − 15500 × process, floored at 201
                 // Hz. For example, process 0.5 gives 7250 Hz, and process 1 gives the floor.
-                cutoffValue = 15000 - 15500 * f;
+                float cutoffValue = 15000 - 15500 * process;
                 if (cutoffValue < 201)
                 {
                     cutoffValue = 201;
@@ -1326,7 +1324,7 @@ public class Person : MonoBehaviour
             // headPartsConnected times.
             float headX = inputRotate.y / this.body.headPartsConnected;
             float headY = inputRotate.x / this.body.headPartsConnected;
-            Transform parent = this.body.headTransform.transform;
+            Transform parent = this.body.headTransform;
             for (int i = 0; i < this.body.headPartsConnected; i++)
             {
                 if (i > 0)
@@ -2184,10 +2182,10 @@ public class Person : MonoBehaviour
     {
         // Grounding sphere cast from the middle, reaching just past half the height. Slightly
         // shrinking the radius keeps it from starting inside the collider.
-        float upper = this.RadiusCurrent * 0.99f;
+        float radius = this.RadiusCurrent * 0.99f;
         this.grounded = Physics.SphereCast(
             this.MidPosition,
-            upper,
+            radius,
             Vector3.down,
             out RaycastHit hit,
             (this.HeightCurrent * 0.51f) - this.RadiusCurrent,
@@ -2228,7 +2226,7 @@ public class Person : MonoBehaviour
             {
                 //Find Targets
                 List<Person> peopleSees = new List<Person>();
-                float multiplier = 2.4f;
+                float scanDelay = 2.4f;
                 for (int i = 0; i < GameManager.instance.sceneData.preys.Count; i++)
                 {
                     Person person = GameManager.instance.sceneData.preys[i];
@@ -2248,7 +2246,7 @@ public class Person : MonoBehaviour
                     // of 2.4.
                     if (distance < PATROLDESTINATIONTIMER)
                     {
-                        multiplier = 0.8f;
+                        scanDelay = 0.8f;
                     }
                     if (Physics.Raycast(this.HeadPosition, direction, distance, 9))
                     {
@@ -2319,13 +2317,13 @@ public class Person : MonoBehaviour
                         }
                     }
                 }
-                this.sightTimer = multiplier;
+                this.sightTimer = scanDelay;
             }
             else
             {
                 if (this.state == State.Chase || this.alertTimer != 0)
                     return;
-                float menaceDistance = Random.Range(2.8f, 3.6f);
+                float scanDelay = Random.Range(2.8f, 3.6f);
 
                 // Hungry hybrid predator/prey characters look for food items within 16 units. At 0
                 // hunger there is a 1-in-8 chance they also look for prey.
@@ -2435,7 +2433,7 @@ public class Person : MonoBehaviour
                     }
                 }
 
-                this.sightTimer = menaceDistance;
+                this.sightTimer = scanDelay;
             }
         }
     }
@@ -2530,22 +2528,22 @@ public class Person : MonoBehaviour
                 // the hit object is not hidden.
                 bool holdingSomethingInRange = Physics.SphereCast(
                    this.body.view.position + (-this.body.view.forward * (radius * 1.01f)), radius, this.body.view.forward,
-                   out RaycastHit holdingSomthingHit, this.GrabDistance, 128);
+                   out RaycastHit holdingSomethingHit, this.GrabDistance, 128);
                 if (!holdingSomethingInRange)
                 {
-                    holdingSomethingInRange = Physics.Raycast(this.body.view.position, this.body.view.forward, out holdingSomthingHit, this.GrabDistance, 8);
+                    holdingSomethingInRange = Physics.Raycast(this.body.view.position, this.body.view.forward, out holdingSomethingHit, this.GrabDistance, 8);
                 }
                 if (holdingSomethingInRange)
                 {
-                    Vector3 directToItem = holdingSomthingHit.point - this.body.view.position;
-                    if (Physics.Raycast(this.body.view.position, directToItem, out RaycastHit holdingSomthingHit2, directToItem.magnitude * 1.01f, 393))
+                    Vector3 directToItem = holdingSomethingHit.point - this.body.view.position;
+                    if (Physics.Raycast(this.body.view.position, directToItem, out RaycastHit holdingSomethingHit2, directToItem.magnitude * 1.01f, 393))
                     {
-                        holdingSomethingInRange = holdingSomthingHit.transform.gameObject == holdingSomthingHit2.transform.gameObject;
+                        holdingSomethingInRange = holdingSomethingHit.transform.gameObject == holdingSomethingHit2.transform.gameObject;
                         if (holdingSomethingInRange)
                         {
-                            if (this.itemInRange == null || this.itemInRange.gameObject != holdingSomthingHit.transform.gameObject)
+                            if (this.itemInRange == null || this.itemInRange.gameObject != holdingSomethingHit.transform.gameObject)
                             {
-                                this.itemInRange = holdingSomthingHit.transform.GetComponent<Item>();
+                                this.itemInRange = holdingSomethingHit.transform.GetComponent<Item>();
                             }
                         }
                     }
@@ -2578,10 +2576,9 @@ public class Person : MonoBehaviour
                     {
                         if (this.itemInRange.CompareTag("Item"))
                         {
-                            int dropInventory = -1;
                             // Keys go to slot 0 and everything else to slot 1. Whatever was in
                             // that slot is dropped first.
-                            dropInventory = this.itemInRange.itemtype == Item.ItemType.Key ? 0 : 1;
+                            int dropInventory = this.itemInRange.itemtype == Item.ItemType.Key ? 0 : 1;
                             if (this.inventory[dropInventory] != null)
                             {
                                 this.inventory[dropInventory].Pickup(this, -1);
@@ -2777,17 +2774,16 @@ public class Person : MonoBehaviour
                         // decay rate, scaled as fill × 8.
                         if ((this.body.belly.problemCrazy && (this.body.belly.digestTimer / this.body.belly.digestTimerMax) < 0.8f) || (this.animator.GetBool(this.animator_Vibrate)))
                         {
-                            float temp = 0f;
-                            temp = ((float)this.body.belly.capacityCurrent / (float)this.body.belly.capacity) * 8;
-                            if (temp < 2)
+                            float vibrateDecrease = ((float)this.body.belly.capacityCurrent / this.body.belly.capacity) * 8;
+                            if (vibrateDecrease < 2)
                             {
-                                temp = 2;
+                                vibrateDecrease = 2;
                             }
-                            else if (temp > 4)
+                            else if (vibrateDecrease > 4)
                             {
-                                temp = 4;
+                                vibrateDecrease = 4;
                             }
-                            decrease += temp;
+                            decrease += vibrateDecrease;
                             this.animator.SetBool(this.animator_Vibrate, true);
                         }
 
@@ -2815,16 +2811,16 @@ public class Person : MonoBehaviour
                             // on the problem score. Without struggling it decays, capped at 64.
                             if (this.body.belly.struggleActiveCount > 0)
                             {
-                                float temp = 1f;
+                                float struggleMultiplier = 1f;
                                 if (this.body.belly.problem > 0)
                                 {
-                                    temp += this.body.belly.problem * 0.4f;
-                                    if (temp > 2.2f)
+                                    struggleMultiplier += this.body.belly.problem * 0.4f;
+                                    if (struggleMultiplier > 2.2f)
                                     {
-                                        temp = 2.2f;
+                                        struggleMultiplier = 2.2f;
                                     }
                                 }
-                                this.body.belly.gurgleActiveTimer += Time.deltaTime * temp;
+                                this.body.belly.gurgleActiveTimer += Time.deltaTime * struggleMultiplier;
                             }
                             else
                             {
@@ -2890,12 +2886,11 @@ public class Person : MonoBehaviour
         {
             this.body.belly.checkTimer -= Time.deltaTime;
         }
-        float delayMin = 0, delayMax = 0;
         // The hunger noise volume is 20 / (hunger × 100), clamped to 0.05–0.3. For example, hunger
         // 10 gives 0.02, which is raised to 0.05.
-        delayMin = this.body.belly.hungerTimer * 100;
-        delayMax = 20f / delayMin;
-        delayMax = Mathf.Clamp(delayMax, 0.05f, 0.3f);
+        float hungerScaled = this.body.belly.hungerTimer * 100;
+        float hungerVolume = 20f / hungerScaled;
+        hungerVolume = Mathf.Clamp(hungerVolume, 0.05f, 0.3f);
         // Plays a single growl as hungerTimer passes through the range 144–145.
         if (!this.PredatorApex && this.body.belly.hungerTimer <= 145 && this.body.belly.hungerTimer > 144 && !this.body.belly.hungry && !this.audioSource[2].isPlaying && !GameManager.instance.pause)
         {
@@ -2907,7 +2902,7 @@ public class Person : MonoBehaviour
             if (!this.body.belly.hungry && !this.audioSource[2].isPlaying && !GameManager.instance.pause && this.body.belly.process == -1 && Random.Range(0, 3200) == 0)
             {
                 GameManager.AudioManager(this.audios.bellyHungers[Random.Range(0, this.audios.bellyHungers.Length)],
-                    this.audioSource[2], delayMax, 16f * this.SoundPredatorMultiplier, this, 1f, 0f);
+                    this.audioSource[2], hungerVolume, 16f * this.SoundPredatorMultiplier, this, 1f, 0f);
             }
         }
         // Hunger only counts down while not digesting. Reaching 0 sets hungry, and growls then
@@ -2936,10 +2931,10 @@ public class Person : MonoBehaviour
         }
         else
         {
-            float fMultiplier = Body.Belly.HUNGER_NOISE_TIME * 0.8f;
+            float spread = Body.Belly.HUNGER_NOISE_TIME * 0.8f;
             this.body.belly.hungerNoiseTimer = Random.Range(
-                Body.Belly.HUNGER_NOISE_TIME - fMultiplier,
-                Body.Belly.HUNGER_NOISE_TIME + fMultiplier);
+                Body.Belly.HUNGER_NOISE_TIME - spread,
+                Body.Belly.HUNGER_NOISE_TIME + spread);
             GameManager.AudioManager(this.audios.bellyHungers[Random.Range(0, this.audios.bellyHungers.Length)],
                 this.audioSource[2], 0.1f, 24f * this.SoundPredatorMultiplier, this, 1f, 0f);
         }
@@ -3129,9 +3124,9 @@ public class Person : MonoBehaviour
     /// Mode 1 is a grab cooldown, mode 2 sets belly_B for a time, and mode 3 is an interaction
     /// cooldown with a 0.2-second default.
     /// </summary>
-    private IEnumerator TimerDown(byte byteTemp, float timer)
+    private IEnumerator TimerDown(byte mode, float timer)
     {
-        switch (byteTemp)
+        switch (mode)
         {
             case 1:
                 this.grabTimer = timer;
@@ -3227,17 +3222,17 @@ public class Person : MonoBehaviour
             }
         }
     }
-    public void EffectCoroutine(int intTemp, Person person = null)
+    public void EffectCoroutine(int type, Person person = null)
     {
-        this.StartCoroutine(this.Effect(intTemp, person));
+        this.StartCoroutine(this.Effect(type, person));
     }
     /// <summary>
     /// Effect 4 is influence: it follows or faces the partner for 4.8 seconds. Effect 0 is "found
     /// you". Effect -4 points at a person. Effect 88 makes prey panic while spotted.
     /// </summary>
-    public IEnumerator Effect(int intTemp, Person person)
+    public IEnumerator Effect(int type, Person person)
     {
-        switch (intTemp)
+        switch (type)
         {
             case 4:
                 this.StateChange();
@@ -3318,7 +3313,7 @@ public class Person : MonoBehaviour
             case -4:
                 this.effectCallTimer = 0.8f;
                 this.animator.SetTrigger(this.animator_Point);
-                Person personTemp = this.personData.person;
+                Person personPrevious = this.personData.person;
                 // While pointing, the target is swapped in temporarily so that Look(1) faces it.
                 // It is restored only when nothing else replaced it.
                 this.personData.person = person;
@@ -3336,7 +3331,7 @@ public class Person : MonoBehaviour
                 }
                 if (this.personData.person == person)
                 {
-                    this.personData.person = personTemp;
+                    this.personData.person = personPrevious;
                 }
                 this.sightTimer += 4f;
                 break;
@@ -3446,7 +3441,7 @@ public class Person : MonoBehaviour
     /// Animation event footstep, rate-limited to once every 0.2 seconds. Value 1 is loud, -1 is
     /// soft, and 2 is a near-silent other step.
     /// </summary>
-    public void NewEventMove(int intTemp)
+    public void NewEventMove(int type)
     {
         if (this.footTimer > 0)
         {
@@ -3454,31 +3449,31 @@ public class Person : MonoBehaviour
         }
         this.footTimer = 0.2f;
         float vol = 0.01f * (this.body.moveSoundMultiplier * 2f);
-        float dis = 16 * this.body.moveSoundMultiplier;
+        float distance = 16 * this.body.moveSoundMultiplier;
         float spatialBlend = 1;
-        AudioClip audioTemp = null;
-        switch (intTemp)
+        AudioClip clip = null;
+        switch (type)
         {
             case 1:
-                dis *= 2;
+                distance *= 2;
                 vol *= 4;
                 break;
             case -1:
-                dis *= 0.25f;
+                distance *= 0.25f;
                 vol *= 0.25f;
                 break;
             case 2:
-                dis *= 0.0016f;
+                distance *= 0.0016f;
                 vol *= 0.0004f;
                 break;
         }
-        if (intTemp != 2)
+        if (type != 2)
         {
-            audioTemp = this.audios.footsteps[Random.Range(0, this.audios.footsteps.Length)];
+            clip = this.audios.footsteps[Random.Range(0, this.audios.footsteps.Length)];
         }
         else
         {
-            audioTemp = this.audios.otherSteps[Random.Range(0, this.audios.otherSteps.Length)];
+            clip = this.audios.otherSteps[Random.Range(0, this.audios.otherSteps.Length)];
         }
 
         // Non-apex steps are quieter, and AI prey steps are quieter still. Other predators are 3×
@@ -3493,10 +3488,10 @@ public class Person : MonoBehaviour
                 {
                     spatialBlend -= 0.2f;
                     vol *= 3;
-                    dis *= 2;
-                    if (dis > 80)
+                    distance *= 2;
+                    if (distance > 80)
                     {
-                        dis = 80;
+                        distance = 80;
                     }
                 }
             }
@@ -3507,16 +3502,16 @@ public class Person : MonoBehaviour
         }
         else
         {
-            dis *= 2;
+            distance *= 2;
             vol *= 4;
             spatialBlend -= 0.08f;
-            if (dis > 80)
+            if (distance > 80)
             {
-                dis = 80;
+                distance = 80;
             }
         }
 
-        GameManager.AudioManager(audioTemp, this.audioSource[0], vol, dis, this, spatialBlend, 0f);
+        GameManager.AudioManager(clip, this.audioSource[0], vol, distance, this, spatialBlend, 0f);
     }
     /// <summary>
     /// Animation event. Value -2 signals that the regurgitate moment has come, 3 advances the
@@ -3583,10 +3578,10 @@ public class Person : MonoBehaviour
             this.IdleLongCheck();
         this.animator.SetFloat(this.animator_Speed, velocityMoving, 0f, Time.deltaTime);
 
-        float fltValue = this.inputMove.y;
+        float movementZ = this.inputMove.y;
         float dampTime = this.inputMove.y != 0f ? 0.1f : 0;
-        if (this.run.toggle) fltValue = 2f;
-        this.animator.SetFloat(this.animator_MovementZ, fltValue, dampTime, Time.deltaTime);
+        if (this.run.toggle) movementZ = 2f;
+        this.animator.SetFloat(this.animator_MovementZ, movementZ, dampTime, Time.deltaTime);
 
         dampTime = this.inputMove.x != 0 ? 0.1f : 0;
         this.animator.SetFloat(this.animator_MovementX, this.inputMove.x, dampTime, Time.deltaTime);
@@ -3600,7 +3595,7 @@ public class Person : MonoBehaviour
             this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f);
 
         //BellyAction
-        float btemp = 0f;
+        float bellyAction = 0f;
         // While a gurgle holds controls, react builds over 1 second, then decays afterwards. The
         // value 2 means react and 1 means rub.
         if (this.body.belly.gurgle && this.controlsDisable)
@@ -3609,13 +3604,13 @@ public class Person : MonoBehaviour
             if (this.body.belly.reactTimer > 1)
             {
                 this.body.belly.reactTimer = 1;
-                btemp = 2;
+                bellyAction = 2;
             }
         }
         else if (this.body.belly.reactTimer > 0)
         {
             this.body.belly.reactTimer -= Time.deltaTime;
-            btemp = 2;
+            bellyAction = 2;
             if (this.body.belly.reactTimer < 0)
             {
                 this.body.belly.reactTimer = 0;
@@ -3623,10 +3618,10 @@ public class Person : MonoBehaviour
         }
         else if (this.body.belly.rub)
         {
-            btemp = 1;
+            bellyAction = 1;
             this.body.belly.rub = false;
         }
-        this.animator.SetFloat(this.animator_BellyAction, btemp);
+        this.animator.SetFloat(this.animator_BellyAction, bellyAction);
 
         //effect
         if (this.body.belly.digestEffect && this.body.belly.digest)
@@ -3672,13 +3667,13 @@ public class Person : MonoBehaviour
                         time = timeLerp;
                         complete = true;
                     }
-                    float[] av = new float[]{
+                    float[] weights = new float[]{
                      (timeLerp - time) / timeLerp,
                      (time) / timeLerp
                     };
                     // Linear blend from the start weight to value × 100, since the target is given
                     // on the 0–1 scale.
-                    float smrValue = (valueCurrent * av[0]) + (value * 100 * av[1]);
+                    float smrValue = (valueCurrent * weights[0]) + (value * 100 * weights[1]);
                     for (int i = 0; i < this.meshRenderer.Length; i++)
                     {
                         if (this.meshRenderer[i] != null && index[i] != -1)
@@ -3737,14 +3732,14 @@ public class Person : MonoBehaviour
             {
                 // The belly sphere radius follows the bulge. A bulge of 0 uses a tiny radius
                 // rather than 0.
-                float colliderHeightTemp = this.body.belly.bellyRadiusMax * amount * 0.8f;
+                float centerHeight = this.body.belly.bellyRadiusMax * amount * 0.8f;
                 if (amount == 0)
                 {
                     amount = 0.0001f;
-                    colliderHeightTemp = 0;
+                    centerHeight = 0;
                 }
                 this.colliderOther[0].radius = this.body.belly.bellyRadiusMax * amount;
-                this.colliderOther[0].center = new Vector3(this.colliderOther[0].center.x, colliderHeightTemp, this.colliderOther[0].center.z);
+                this.colliderOther[0].center = new Vector3(this.colliderOther[0].center.x, centerHeight, this.colliderOther[0].center.z);
             }
         }
         void blendShapeLerpCalculations(out float bulgeAmount, out float timeLerpTemp)
@@ -3760,14 +3755,14 @@ public class Person : MonoBehaviour
             {
                 bulgeAmount = -bulgeAmount;
             }
-            int div = 2;
+            int steps = 2;
             if (this.blendShape_BulgeLower[0] != -1)
             {
-                div += 1;
+                steps += 1;
             }
             // Each step takes a third of the total time when a lower bulge shape exists, otherwise
             // half.
-            timeLerpTemp = time * (1f / div);
+            timeLerpTemp = time * (1f / steps);
         }
         switch (condition)
         {
@@ -3873,15 +3868,15 @@ public class Person : MonoBehaviour
             // is eaten through the item path, and sight and alert are then paused for 8 seconds.
             if (this.personName == PersonName.Bella && !this.player && peopleValid[chooseIndex].inventory[1] != null && peopleValid[chooseIndex].inventory[1].itemtype == Item.ItemType.Food)
             {
-                Item itemTempB = peopleValid[chooseIndex].inventory[1];
+                Item itemFood = peopleValid[chooseIndex].inventory[1];
                 if (peopleValid[chooseIndex].inventory[0] != null)
                 {
-                    Item itemTempD = peopleValid[chooseIndex].inventory[0];
-                    this.body.belly.contains.Add(itemTempD.gameObject);
+                    Item itemKey = peopleValid[chooseIndex].inventory[0];
+                    this.body.belly.contains.Add(itemKey.gameObject);
                     peopleValid[chooseIndex].inventory[0] = null;
-                    itemTempD.Pickup(this, 2);
+                    itemKey.Pickup(this, 2);
                 }
-                itemTempB.Pickup(this, 1);
+                itemFood.Pickup(this, 1);
                 this.personData.SetPerson(null);
                 item = true;
                 this.sightTimer = 8f;
@@ -3906,7 +3901,7 @@ public class Person : MonoBehaviour
         this.body.belly.ingest = true;
         this.animator.SetTrigger(this.animator_Eat);
         int gulps = 2;
-        int capacityTemp2 = 0;
+        int mealCapacity = 0;
         float idleTime = 1.6f;
         if (!item)
         {
@@ -3917,10 +3912,10 @@ public class Person : MonoBehaviour
             // the space check allows it.
             if (this.personName == PersonName.Ligeska && this.body.belly.preyAmount > (this.body.belly.capacity * 0.4f) && !this.body.belly.belly_B)
             {
-                Person personTemp = this.personData.person;
+                Person personTarget = this.personData.person;
                 this.DigestionCoroutine(0.1f);
-                float capacityTemp = Mathf.Clamp01(this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f * 2);
-                this.BlendShapeLerpCoroutine(this.blendShape_Full_2, 1.6f, capacityTemp, 24, 8);
+                float lowerFullness = Mathf.Clamp01(this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f * 2);
+                this.BlendShapeLerpCoroutine(this.blendShape_Full_2, 1.6f, lowerFullness, 24, 8);
                 this.StartCoroutine(this.TimerDown(2, PATROLDESTINATIONTIMER));
                 while (this.body.belly.digest)
                 {
@@ -3928,13 +3923,13 @@ public class Person : MonoBehaviour
                 }
                 if (this.personData.person == null)
                 {
-                    this.personData.person = personTemp;
+                    this.personData.person = personTarget;
                 }
             }
 
             this.DropItems();
             this.body.belly.contains.Add(this.personData.person.gameObject);
-            capacityTemp2 += this.personData.person.body.capacity;
+            mealCapacity += this.personData.person.body.capacity;
             // Swallowing a prey also takes over the prey's own belly contents and inventory. Their
             // capacity is added to the new meal.
             if (this.personData.person.body.belly.transform != null)
@@ -3943,12 +3938,12 @@ public class Person : MonoBehaviour
                 {
                     if (this.personData.person.body.belly.contains[i].TryGetComponent<Person>(out Person person))
                     {
-                        capacityTemp2 += person.body.capacity;
+                        mealCapacity += person.body.capacity;
                         person.PickUp(this, 2);
                     }
                     else if (this.personData.person.body.belly.contains[i].TryGetComponent<Item>(out Item item2))
                     {
-                        capacityTemp2 += item2.capacity;
+                        mealCapacity += item2.capacity;
                         item2.Pickup(this, 2);
                     }
                     this.body.belly.contains.Add(this.personData.person.body.belly.contains[i]);
@@ -3961,7 +3956,7 @@ public class Person : MonoBehaviour
                 if (this.personData.person.inventory[i] != null)
                 {
                     this.body.belly.contains.Add(this.personData.person.inventory[i].gameObject);
-                    capacityTemp2 += this.personData.person.inventory[i].capacity;
+                    mealCapacity += this.personData.person.inventory[i].capacity;
                     this.personData.person.inventory[i].Pickup(this, 2);
                     this.personData.person.inventory[i] = null;
                 }
@@ -4003,7 +3998,7 @@ public class Person : MonoBehaviour
         else if (this.inventory[1] != null)
         {
             this.body.belly.contains.Add(this.inventory[1].gameObject);
-            capacityTemp2 += this.inventory[1].capacity;
+            mealCapacity += this.inventory[1].capacity;
             this.inventory[1].Pickup(this, 2);
             this.inventory[1] = null;
         }
@@ -4016,7 +4011,7 @@ public class Person : MonoBehaviour
         // prey. The end animation waits for that lock to nearly expire.
         this.StateChange(State.Idle, idleTime);
         this.body.belly.CapacityCheck(this);
-        this.body.belly.Process(capacityTemp2);
+        this.body.belly.Process(mealCapacity);
         // A first meal starts the process at full digest time with a new gurgle interval.
         if (this.body.belly.process == -1f)
         {
@@ -4159,29 +4154,27 @@ public class Person : MonoBehaviour
             }
         }
 
-        float maxJát = this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f * 1.6f;
-        float reduce = 0;
-        reduce = (this.body.belly.process * 0.5f) / 1.75f;
+        float reduce = (this.body.belly.process * 0.5f) / 1.75f;
         // Bulge peak is the current fullness ×1.6, minus up to about 0.29 as digestion progresses
         // (process 1 → 0.5 / 1.75). For example, fullness 0.5 at process 0.5 gives 0.8 − 0.143 ≈
         // 0.66, then clamped to 0.01–1.
-        maxJát = this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f * 1.6f - reduce;
+        float bulgePeak = this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f * 1.6f - reduce;
         // Rise time is half of process, clamped to 0.2–0.4 seconds. Early struggles therefore snap
         // in faster than late ones.
         float lerpValue = (this.body.belly.process * 1f) / 2f;
         lerpValue = Mathf.Clamp(lerpValue, 0.2f, 0.4f);
         if (this.personName == PersonName.Tulpy)
         {
-            maxJát *= 1f;
+            bulgePeak *= 1f;
         }
-        maxJát = Mathf.Clamp(maxJát, 0.01f, 1f);
+        bulgePeak = Mathf.Clamp(bulgePeak, 0.01f, 1f);
 
         // A struggle shape is only started when that shape is currently at zero weight. This stops
         // overlapping lerps on the same blend shape from fighting each other.
         if (chanceConditionalDirection <= 9 && this.meshRenderer[0].GetBlendShapeWeight(this.body.belly.struggles[chanceConditionalDirection][0]) == 0)
         {
             this.BlendShapeLerpCoroutine(this.body.belly.struggles[chanceConditionalDirection],
-                lerpValue, maxJát, timeLerp2: 0.4f);
+                lerpValue, bulgePeak, timeLerp2: 0.4f);
         }
         else
         {
@@ -4239,24 +4232,23 @@ public class Person : MonoBehaviour
 
         if (chanceConditionalDirection == 2 || Random.Range(0, 16) == 0)
         {
-            float soundVolume = 0, soundDistance = 0, soundBlend = 0;
             // Struggle sound volume falls as process rises: 5 / (process × 100), clamped to
             // 0.01–0.4. For example, process 0.1 gives 0.4 (the clamp), and process 0.5 gives 0.1.
             // When process is 0 the division gives infinity, which the clamp reduces to 0.4.
-            soundVolume = this.body.belly.process * 100;
-            soundDistance = 5 / soundVolume;
-            if (soundDistance < 0.01f) soundDistance = 0.01f;
-            if (soundDistance > 0.4f) soundDistance = 0.4f;
+            float processScaled = this.body.belly.process * 100;
+            float soundVolume = 5 / processScaled;
+            if (soundVolume < 0.01f) soundVolume = 0.01f;
+            if (soundVolume > 0.4f) soundVolume = 0.4f;
 
             // Spatial blend drops from 1 toward 0.6 as process rises. Process 1 gives 1 − 0.4 =
             // 0.6.
-            soundBlend = 1 - (4 * (this.body.belly.process / 10));
+            float soundBlend = 1 - (4 * (this.body.belly.process / 10));
             if (soundBlend < 0.6f) soundBlend = 0.6f;
             if (soundBlend > 1) soundBlend = 1;
             // The sound plays on the prey's own audio source, using the prey's clips, while this
             // predator is passed as the emitter.
             GameManager.AudioManager(prey.audios.struggles[Random.Range(0, prey.audios.struggles.Length)],
-                prey.audioSource[0], soundDistance, soundDistance * 64, this, soundBlend, 0f);
+                prey.audioSource[0], soundVolume, soundVolume * 64, this, soundBlend, 0f);
         }
 
         // Every struggle shortens the time until the next gurgle. That gurgle is the point where
@@ -4394,40 +4386,40 @@ public class Person : MonoBehaviour
                 }
                 break;
             case 2:
-                List<GameObject> gameObjectTemp = new List<GameObject>();
+                List<GameObject> ejectable = new List<GameObject>();
                 for (int i = 0; i < this.body.belly.contains.Count; i++)
                 {
                     // Type 2 only throws up items and digested remains. At least one must be
                     // present, and there is a 1-in-4 chance of a second one.
                     if (!this.body.belly.contains[i].TryGetComponent<Person>(out Person person2) || person2.digested)
                     {
-                        gameObjectTemp.Add(this.body.belly.contains[i].gameObject);
+                        ejectable.Add(this.body.belly.contains[i].gameObject);
                     }
                 }
-                int intChoose = Random.Range(0, gameObjectTemp.Count);
-                GameObject[] itemTempGameobject = new GameObject[2] { gameObjectTemp[intChoose], null };
-                gameObjectTemp.RemoveAt(intChoose);
-                if (gameObjectTemp.Count > 0 && Random.Range(0, 4) == 0)
+                int choice = Random.Range(0, ejectable.Count);
+                GameObject[] ejected = new GameObject[2] { ejectable[choice], null };
+                ejectable.RemoveAt(choice);
+                if (ejectable.Count > 0 && Random.Range(0, 4) == 0)
                 {
-                    intChoose = Random.Range(0, gameObjectTemp.Count);
-                    itemTempGameobject[1] = gameObjectTemp[intChoose];
+                    choice = Random.Range(0, ejectable.Count);
+                    ejected[1] = ejectable[choice];
                 }
                 int index = 0;
-                while (index < itemTempGameobject.Length && itemTempGameobject[index] != null)
+                while (index < ejected.Length && ejected[index] != null)
                 {
                     if (index > 0)
                     {
                         yield return new WaitForSeconds(0.16f);
                     }
-                    if (itemTempGameobject[index].TryGetComponent<Person>(out Person person))
+                    if (ejected[index].TryGetComponent<Person>(out Person person))
                     {
                         person.PickUp(this, -2);
                     }
-                    else if (itemTempGameobject[index].TryGetComponent<Item>(out Item item))
+                    else if (ejected[index].TryGetComponent<Item>(out Item item))
                     {
                         item.Pickup(this, -2);
                     }
-                    this.body.belly.contains.Remove(itemTempGameobject[index]);
+                    this.body.belly.contains.Remove(ejected[index]);
                     index += 1;
                 }
                 this.body.belly.CapacityCheck(this);
@@ -4483,7 +4475,7 @@ public class Person : MonoBehaviour
         }
         // Digestion duration is (fill × 8 + 8) × 5, which is 40 to 80 seconds. A positive time
         // argument overrides it.
-        float timerMax = (((float)this.body.belly.capacityCurrent / (float)this.body.belly.capacity) * (Body.Belly.DIGESTION_TIME_SPEED * 1f) + 8f) * 5;
+        float timerMax = (((float)this.body.belly.capacityCurrent / this.body.belly.capacity) * (Body.Belly.DIGESTION_TIME_SPEED * 1f) + 8f) * 5;
         for (int i = 0; i < this.body.belly.contains.Count; i++)
         {
             if (this.body.belly.Digest(this.body.belly.contains[i]))
@@ -4500,8 +4492,7 @@ public class Person : MonoBehaviour
         this.BlendShapeLerpCoroutine(this.blendShape_Full, timerMax, this.body.belly.capacityBulgeAmount);
         this.BlendShapeLerpCoroutine(this.blendShape_Amused, 1, 1, timerMax + 5, 1);
         float timer = timerMax;
-        float timerSound = 0;
-        bool set = false, set2 = false;
+        bool imprintsSet = false, fatSet = false;
         while (timer > 0)
         {
             if (this.state == State.Dead || this.state == State.Trapped)
@@ -4510,9 +4501,9 @@ public class Person : MonoBehaviour
             }
 
             // Both branches share the 90% mark. Imprints are set on one frame and fat on the next.
-            if (!set && timer <= (timerMax * 0.9f))
+            if (!imprintsSet && timer <= (timerMax * 0.9f))
             {
-                set = true;
+                imprintsSet = true;
                 float preyProportion = fatFromPrey / this.body.belly.capacity;
                 // Imprints appear only with a Full weight of at least 10 and prey over 10% of
                 // capacity. Stronger imprints need at least 30 and over 30%.
@@ -4525,9 +4516,9 @@ public class Person : MonoBehaviour
                     }
                 }
             }
-            else if (!set2 && timer <= (timerMax * 0.9f))
+            else if (!fatSet && timer <= (timerMax * 0.9f))
             {
-                set2 = true;
+                fatSet = true;
                 float goodFats = goodFat + goodFatIncrease;
                 if (goodFats > 100)
                 {
@@ -4547,7 +4538,6 @@ public class Person : MonoBehaviour
                 GameManager.AudioManager(this.audios.bellyDigest[Random.Range(0, this.audios.bellyDigest.Length)],
                 this.audioSource[2], 0.02f * timerTemp, 12f * this.SoundPredatorMultiplier * timerTemp, this, 1f, 0f);
             }
-            timerSound -= Time.deltaTime;
             timer -= Time.deltaTime;
             yield return null;
         }
