@@ -96,11 +96,11 @@ public class UserInterfaceManager : MonoBehaviour
     /// Level 0 runs at 30 fps, level 2 at 120 fps, and any other level at 60 fps. Only the first
     /// three children get a checkmark.
     /// </summary>
-    public void Quality(int locked)
+    public void Quality(int level)
     {
         int frameRate = 60;
-        QualitySettings.SetQualityLevel(locked, true);
-        switch (locked)
+        QualitySettings.SetQualityLevel(level, true);
+        switch (level)
         {
             case 0:
                 frameRate = 30;
@@ -110,42 +110,42 @@ public class UserInterfaceManager : MonoBehaviour
                 break;
         }
         Application.targetFrameRate = frameRate;
-        GameManager.quality = locked;
+        GameManager.quality = level;
 
         for (int i = 0; i < 3; i++)
         {
-            quality.GetChild(i).GetChild(0).gameObject.SetActive(locked == i);
+            quality.GetChild(i).GetChild(0).gameObject.SetActive(level == i);
         }
     }
 
-    public void PredatorPreference(int locked)
+    public void PredatorPreference(int preference)
     {
-        GameManager.predatorGenderPreference = locked;
+        GameManager.predatorGenderPreference = preference;
 
         for (int i = 0; i < predatorGenderPreference.childCount; i++)
         {
-            predatorGenderPreference.GetChild(i).GetChild(0).gameObject.SetActive(locked == i);
+            predatorGenderPreference.GetChild(i).GetChild(0).gameObject.SetActive(preference == i);
         }
     }
 
-    public void PredatorPreyPreference(bool locked)
+    public void PredatorPreyPreference(bool toggle)
     {
-        if (locked)
+        if (toggle)
             GameManager.predatorStudentGenderLock = !GameManager.predatorStudentGenderLock;
         // The any-gender checkmark shows while the lock is off.
         anyGenderPredator.GetChild(0).GetChild(0).gameObject.SetActive(!GameManager.predatorStudentGenderLock);
     }
 
-    public void PredatorStudents(bool locked)
+    public void PredatorStudents(bool toggle)
     {
-        if (locked)
+        if (toggle)
             GameManager.predatorStudents = !GameManager.predatorStudents;
         studentPredators.GetChild(0).GetChild(0).gameObject.SetActive(GameManager.predatorStudents);
     }
 
-    public void ModelSelectType(bool locked)
+    public void ModelSelectType(bool prey)
     {
-        preySelect = locked;
+        preySelect = prey;
     }
 
     public void ModelSelect(GameObject gameObject)
@@ -536,9 +536,9 @@ public class UserInterfaceManager : MonoBehaviour
         portrait.color = new Color(1f, 1f, 1f, 0.08f);
     }
 
-    public void NightmareMode(bool locked)
+    public void NightmareMode(bool toggle)
     {
-        if (locked)
+        if (toggle)
             GameManager.hard = !GameManager.hard;
         nightmare.GetChild(0).GetChild(0).gameObject.SetActive(GameManager.hard);
     }
@@ -554,7 +554,7 @@ public class UserInterfaceManager : MonoBehaviour
         GameManager.instance.DeleteSave();
     }
 
-    public void StartGame(int locked)
+    public void StartGame(int choice)
     {
         if (clickBool)
             return;
@@ -563,7 +563,7 @@ public class UserInterfaceManager : MonoBehaviour
         // A choice of 0 opens predator select, except in the demo, which loads straight away. A
         // choice of 1 starts from predator select or goes back to settings from prey select.
         bool load = false;
-        switch (locked)
+        switch (choice)
         {
             case 0:
                 if (!GameManager.instance.demo)
