@@ -559,7 +559,7 @@ public class Item : MonoBehaviour
             float angle = Mathf.Lerp(0f, angleMax, time / timeSet);
 
             // Rotation is set on Y axis
-            handle.transform.localEulerAngles = new Vector3(rotation.x, rotation.y + angle, rotation.z);
+            handle.localEulerAngles = new Vector3(rotation.x, rotation.y + angle, rotation.z);
 
             yield return null;
         }

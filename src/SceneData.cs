@@ -119,10 +119,10 @@ public class SceneData : MonoBehaviour {
         if (!GameManager.instance.start) return;
 
         if (keyRenderer.activeInHierarchy) {
-            Vector3 localistance = GameManager.instance.personUserInterface.transform.position - keyRenderer.transform.position;
-            keyRenderer.transform.forward = localistance;
+            Vector3 distance = GameManager.instance.personUserInterface.transform.position - keyRenderer.transform.position;
+            keyRenderer.transform.forward = distance;
             // The marker faces the player and hides once the player is within 4 units.
-            if (localistance.magnitude < 4) {
+            if (distance.magnitude < 4) {
                 keyRenderer.SetActive(false);
             }
         }
@@ -563,7 +563,7 @@ public class SceneData : MonoBehaviour {
 
         itemsTotal = items.Count;
         // Caps each floor at half of all items, rounded up. Example: 9 items gives 5 per floor.
-        itemsTotalFloor = Mathf.CeilToInt((float)itemsTotal * 0.5f);
+        itemsTotalFloor = Mathf.CeilToInt(itemsTotal * 0.5f);
     }
 
     /// <summary>
@@ -577,7 +577,7 @@ public class SceneData : MonoBehaviour {
             int currentObjectCount = 0;
             for (int x = 0; x < itemLocations[i].transform.childCount; x++) {
                 ItemFloorsSorted item = new ItemFloorsSorted();
-                item.transform = itemLocations[i].transform.GetChild(x).transform;
+                item.transform = itemLocations[i].transform.GetChild(x);
                 item.floor = itemLocations[i].floor;
                 item.itemIndex = itemLocations[i].itemIndex;
                 itemLocationsList.Add(item);
@@ -662,7 +662,7 @@ public class SceneData : MonoBehaviour {
             }
         }
 
-        int letterCandidate = 0;
+        int candidateIndex = 0;
         int foodSpawnLeft = 1;
         for (int i = 0; i < itemLocationsList.Count; i++) {
             if (itemLocationsList[i].itemIndex == Item.ItemIndex.PrincipleOffice) {
@@ -674,15 +674,15 @@ public class SceneData : MonoBehaviour {
         for (int i = 0; i < items.Count; i++) {
             // Foods
             if (items[i].itemtype == Item.ItemType.Food && foodSpawnLeft > 0) {
-                letterCandidate = Random.Range(0, foodCandidates.Count);
+                candidateIndex = Random.Range(0, foodCandidates.Count);
                 items[i].gameObject.SetActive(true);
 
-                items[i].transform.position = foodCandidates[letterCandidate].transform.position;
+                items[i].transform.position = foodCandidates[candidateIndex].transform.position;
                 items[i].transform.rotation = Random.rotationUniform;
                 SpawnRandomDrop(items[i], 2);
 
-                itemLocationsList.Remove(foodCandidates[letterCandidate]);
-                foodCandidates.RemoveAt(letterCandidate);
+                itemLocationsList.Remove(foodCandidates[candidateIndex]);
+                foodCandidates.RemoveAt(candidateIndex);
                 foodSpawnLeft -= 1;
                 roomsLocked[Item.ItemIndex.Kitchen].count += 1;
                 // Only one food item goes to the kitchen, counted on the basement floor.
@@ -696,7 +696,7 @@ public class SceneData : MonoBehaviour {
         }
 
         //Key to principle office always in principle office
-        letterCandidate = Random.Range(0, letterCandidates.Count);
+        candidateIndex = Random.Range(0, letterCandidates.Count);
         int keyProgress = Random.Range(0, keys.Count);
         int safety = 4;
         // Picks a random key to hide in the principal's office, skipping that office's own key and
@@ -719,14 +719,14 @@ public class SceneData : MonoBehaviour {
                 roomsLocked[Item.ItemIndex.PrincipleOffice].blockedItemIndexList.Add(keys[keyProgress].itemIndex);
             }
             keys[keyProgress].gameObject.SetActive(true);
-            keys[keyProgress].transform.SetPositionAndRotation(letterCandidates[letterCandidate].transform.position, Random.rotationUniform);
+            keys[keyProgress].transform.SetPositionAndRotation(letterCandidates[candidateIndex].transform.position, Random.rotationUniform);
             keys[keyProgress].CheckDoorLocked();
             keys[keyProgress].inroomIndex = Item.ItemIndex.PrincipleOffice;
             SpawnRandomDrop(keys[keyProgress], 2);
 
             items.Remove(keys[keyProgress]);
-            itemLocationsList.Remove(letterCandidates[letterCandidate]);
-            letterCandidates.RemoveAt(letterCandidate);
+            itemLocationsList.Remove(letterCandidates[candidateIndex]);
+            letterCandidates.RemoveAt(candidateIndex);
             roomsLocked[Item.ItemIndex.PrincipleOffice].count += 1;
         }
 
@@ -736,7 +736,7 @@ public class SceneData : MonoBehaviour {
             // Random.Range(0, 4) > 2 is true for 3 only, so a quarter of the items avoid unlocked
             // spots and go behind locked doors.
             bool avoidLock = Random.Range(0, 4) > 2; //1/4 locked
-            List<ItemFloorsSorted> itemLocationCandaidate = new List<ItemFloorsSorted>();
+            List<ItemFloorsSorted> itemLocationCandidates = new List<ItemFloorsSorted>();
             int floorSelect = Random.Range(0, 10);
 
             // Maps 0..9 to floors: 0-2 gives upstairs (2), 3-5 the basement (-1) and 6-9 the
@@ -783,11 +783,11 @@ public class SceneData : MonoBehaviour {
                             if (avoidLock && roomsLocked[items[itemSelect].itemIndex].blockedItemIndexList.Contains(itemLocationsList[i].itemIndex)) { // Unique room reject
                                 continue;
                             }
-                            itemLocationCandaidate.Add(itemLocationsList[i]);// Candidate for spawnpoint
+                            itemLocationCandidates.Add(itemLocationsList[i]);// Candidate for spawnpoint
                         }
                     }
                 }
-                if (itemLocationCandaidate.Count == 0) {//If no candidates within floor, try above/below floors
+                if (itemLocationCandidates.Count == 0) {//If no candidates within floor, try above/below floors
                     counter++;
                     floorSelect++;
                     // After the flip, the remaining tries cycle the floors again with the opposite
@@ -808,26 +808,26 @@ public class SceneData : MonoBehaviour {
                 continue;
             }
 
-            letterCandidate = Random.Range(0, itemLocationCandaidate.Count);
-            if (itemLocationCandaidate[letterCandidate].itemIndex != Item.ItemIndex.Null) {
-                roomsLocked[itemLocationCandaidate[letterCandidate].itemIndex].count += 1;
+            candidateIndex = Random.Range(0, itemLocationCandidates.Count);
+            if (itemLocationCandidates[candidateIndex].itemIndex != Item.ItemIndex.Null) {
+                roomsLocked[itemLocationCandidates[candidateIndex].itemIndex].count += 1;
                 // A locked key placed in a locked room passes its blocked list on to that room, so
                 // later keys cannot end up in rooms that form a chain needing each other.
-                if (roomsLocked[items[itemSelect].itemIndex].locked && roomsLocked[itemLocationCandaidate[letterCandidate].itemIndex].locked) {
+                if (roomsLocked[items[itemSelect].itemIndex].locked && roomsLocked[itemLocationCandidates[candidateIndex].itemIndex].locked) {
                     for (int b = 0; b < roomsLocked[items[itemSelect].itemIndex].blockedItemIndexList.Count; b++) {
-                        roomsLocked[itemLocationCandaidate[letterCandidate].itemIndex].blockedItemIndexList.Add(roomsLocked[items[itemSelect].itemIndex].blockedItemIndexList[b]);
+                        roomsLocked[itemLocationCandidates[candidateIndex].itemIndex].blockedItemIndexList.Add(roomsLocked[items[itemSelect].itemIndex].blockedItemIndexList[b]);
                     }
                 }
             }
             items[itemSelect].gameObject.SetActive(true);
-            items[itemSelect].transform.SetPositionAndRotation(itemLocationCandaidate[letterCandidate].transform.position, Random.rotation);
+            items[itemSelect].transform.SetPositionAndRotation(itemLocationCandidates[candidateIndex].transform.position, Random.rotation);
             items[itemSelect].CheckDoorLocked();
-            items[itemSelect].inroomIndex = itemLocationCandaidate[letterCandidate].itemIndex;
+            items[itemSelect].inroomIndex = itemLocationCandidates[candidateIndex].itemIndex;
             SpawnRandomDrop(items[itemSelect], 2);
 
             items.RemoveAt(itemSelect);
-            CheckLocationsCount(itemLocationCandaidate[letterCandidate].itemIndex, itemLocationCandaidate[letterCandidate].floor);
-            itemLocationsList.Remove(itemLocationCandaidate[letterCandidate]);
+            CheckLocationsCount(itemLocationCandidates[candidateIndex].itemIndex, itemLocationCandidates[candidateIndex].floor);
+            itemLocationsList.Remove(itemLocationCandidates[candidateIndex]);
         }
 
         // Draws 8 to 23 pieces of crumbled paper.
@@ -910,18 +910,18 @@ public class SceneData : MonoBehaviour {
         float magnitudeStore = 0;
         float magnitudeStore2 = 0;
         for (int i = 0; i < positionsStored.Count; i++) {
-            Vector3 localistance = new Vector3(positionsStored[i].x - predator.transform.position.x,
+            Vector3 distance = new Vector3(positionsStored[i].x - predator.transform.position.x,
             (positionsStored[i].y - predator.transform.position.y) * 4,
             positionsStored[i].z - predator.transform.position.z);
-            float localistanceAmplitute = localistance.magnitude;
+            float distanceMagnitude = distance.magnitude;
 
-            if (localistanceAmplitute > magnitudeStore) {
+            if (distanceMagnitude > magnitudeStore) {
                 magnitudeStore2 = magnitudeStore;
-                magnitudeStore = localistanceAmplitute;
+                magnitudeStore = distanceMagnitude;
                 storeFurthest[1] = storeFurthest[0];
                 storeFurthest[0] = positionsStored[i];
-            } else if (localistanceAmplitute > magnitudeStore2) {
-                magnitudeStore2 = localistanceAmplitute;
+            } else if (distanceMagnitude > magnitudeStore2) {
+                magnitudeStore2 = distanceMagnitude;
                 storeFurthest[1] = positionsStored[i];
             }
         }
@@ -980,16 +980,16 @@ public class SceneData : MonoBehaviour {
     /// Ends the game when every chaser is digested. An empty list never does.
     /// </summary>
     public void CheckPredatorStatus() {
-        bool temp = false;
+        bool allDigested = false;
         for (int i = 0; i < predators.Count; i++) {
             if (!predators[i].digested) {
-                temp = false;
+                allDigested = false;
                 break;
             } else {
-                temp = true;
+                allDigested = true;
             }
         }
-        if (temp) {
+        if (allDigested) {
             GameManager.instance.GameStatus(0, true);
         }
     }
