@@ -7,6 +7,7 @@ using System.Text;
 using StandIn;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Starts the game as the engine would and reads typed commands, one a line, until quit or the end
@@ -140,7 +141,8 @@ public static class Commands
         }
         if (type == typeof(GameObject))
         {
-            return Active<Transform>().First(t => t.name == text).gameObject;
+            // The UI sends no click to a button that is not interactable, so such an object is passed over.
+            return Active<Transform>().First(t => t.name == text && (!t.TryGetComponent(out Button button) || button.interactable)).gameObject;
         }
         return text;
     }

@@ -101,6 +101,8 @@ public class MenuTests
         Transform random = select.GetChild(3).GetChild(8);
         Assert.Equal("88", random.name);
         Assert.False(random.GetComponent<Button>().interactable);
+        Play.Do("click UserInterfaceManager.ModelSelect 88");
+        Assert.Equal(3, GameManager.predatorIndex);
 
         Play.Do("click UserInterfaceManager.ModelSelectType true", "click UserInterfaceManager.ModelSelectUpdate 100");
         Assert.Equal("Prey Select", Text(select.GetChild(0)));
