@@ -276,7 +276,7 @@ public class Person : MonoBehaviour
     private int[] blendShape_BumpLeft = new int[2] { -1, -1 };
     private int[] blendShape_ImprintsDigestion = new int[2] { -1, -1 };
     private int[] blendShape_ImprintsDigestionMore = new int[2] { -1, -1 };
-    private int[] blendShape_Full_2 = new int[2] { -1, -1 };
+    private int[] blendShape_FullLower = new int[2] { -1, -1 };
     private int[] blendShape_Good_Fat = new int[2] { -1, -1 };
     private int[] blendShape_Fat = new int[2] { -1, -1 };
     private int[] blendShape_ThighsSqueezed = new int[2] { -1, -1 };
@@ -3412,7 +3412,7 @@ public class Person : MonoBehaviour
                 this.blendShape_BumpLeft[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Bump_Left");
                 this.blendShape_ImprintsDigestion[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Imprints_Digestion");
                 this.blendShape_ImprintsDigestionMore[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Imprints_Digestion+");
-                this.blendShape_Full_2[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Full_Lower");
+                this.blendShape_FullLower[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Full_Lower");
                 this.blendShape_Good_Fat[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Good_Fat");
                 this.blendShape_Fat[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Fat");
                 this.blendShape_OtherSqueezed[index] = this.meshRenderer[index].sharedMesh.GetBlendShapeIndex("Other_Squeezed");
@@ -3915,7 +3915,7 @@ public class Person : MonoBehaviour
                 Person personTarget = this.personData.person;
                 this.DigestionCoroutine(0.1f);
                 float lowerFullness = Mathf.Clamp01(this.meshRenderer[0].GetBlendShapeWeight(this.blendShape_Full[0]) * 0.01f * 2);
-                this.BlendShapeLerpCoroutine(this.blendShape_Full_2, 1.6f, lowerFullness, 24, 8);
+                this.BlendShapeLerpCoroutine(this.blendShape_FullLower, 1.6f, lowerFullness, 24, 8);
                 this.StartCoroutine(this.TimerDown(2, PATROLDESTINATIONTIMER));
                 while (this.body.belly.digest)
                 {
@@ -4276,7 +4276,7 @@ public class Person : MonoBehaviour
         this.body.belly.gurgle = true;
         float timer = 0;
         float timeSet = Random.Range(1.6f, 2.4f);
-        float timer2 = 0;
+        float lerpTimer = 0;
         float lerpTime = 0.05f;
         float timerBellySound = 0;
         // The gurgle wobbles Full by ±0.04, or ±0.16 for Ligeska, every 0.05 seconds, for 1.6–2.4
@@ -4299,7 +4299,7 @@ public class Person : MonoBehaviour
         while (!complete)
         {
             timer += Time.deltaTime;
-            timer2 += Time.deltaTime;
+            lerpTimer += Time.deltaTime;
             timerBellySound -= Time.deltaTime;
             if (timerBellySound <= 0)
             {
@@ -4307,9 +4307,9 @@ public class Person : MonoBehaviour
                 timerBellySound = Random.Range(clip.length * 0.8f, clip.length + 0.4f);
                 GameManager.AudioManager(clip, audioSource[2], 0.1f, 12f * this.SoundPredatorMultiplier, this, 1f, 0f);
             }
-            if (timer2 >= lerpTime)
+            if (lerpTimer >= lerpTime)
             {
-                timer2 = 0;
+                lerpTimer = 0;
                 this.BlendShapeLerpCoroutine(this.blendShape_Full,
                     lerpTime * 0.8f, fullnessLerp, timeLerp2: lerpTime * 0.8f, value2: fullness);
             }
