@@ -582,8 +582,8 @@ public class Person : MonoBehaviour
             public float GurgleTimeSet()
             {
                 float f_loss = 64f;
-                float f_spread = f_loss * 0.8f;
-                return Random.Range(f_loss - f_spread, f_loss + f_spread);
+                float spread = f_loss * 0.8f;
+                return Random.Range(f_loss - spread, f_loss + spread);
             }
             /// <summary>
             /// The check interval shrinks as the belly fills. The random result is clamped to 8–64
@@ -592,8 +592,8 @@ public class Person : MonoBehaviour
             public float CheckTimeSet()
             {
                 float f_loss = CHECK_TIME - CHECK_TIME * ((float)this.capacityCurrent / this.capacity);
-                float f_spread = f_loss * 0.8f;
-                f_loss = Random.Range(f_loss - f_spread, f_loss + f_spread);
+                float spread = f_loss * 0.8f;
+                f_loss = Random.Range(f_loss - spread, f_loss + spread);
                 return Mathf.Clamp(f_loss, 8f, CHECK_TIME * 2);
             }
             public Component Regurgitate()
